@@ -7,7 +7,7 @@ namespace FendaVia.Influx.Model.Hydraulic;
 
 /// <summary>
 /// Adds no members; PositionSetPointForcingRule.Build maps every type other than
-/// OpeningPercentageForcingRule, this one included, to PositionForcingRuleType.Invert.
+/// OpeningPercentageForcingRule, this one included, to PositionForcingRuleType.AbsolutePosition.
 /// </summary>
 [DataContract(
 	Name = nameof(AbsolutePositionForcingRule),

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FendaVia.Em2s;
-using Lordetro.Aquadvanced.Worksites.Application.IWS.Service;
 
 namespace FendaVia.Influx.Model.Hydraulic
 {

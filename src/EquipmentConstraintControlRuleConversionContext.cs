@@ -9,6 +9,8 @@ using System.Linq;
 
 namespace FendaVia.Influx.Model.Hydraulic;
 
+using FendaVia.Influx.SpecializedRepositories;
+
 public class EquipmentConstraintControlRuleConversionContext : IEquipmentConstraintControlRuleConversionContext
 {
     private static readonly TraceSource TraceSource = Consts.CreateTraceSource();
@@ -50,16 +52,16 @@ public class EquipmentConstraintControlRuleConversionContext : IEquipmentConstra
     public IList<EquipmentConstraint> EquipmentConstraints { get; set; }
 
     /// <summary>
-    /// Returns an empty string for constraint types other than Upstream or DownStream.
+    /// Returns an empty string for constraint types other than UpstreamLevel or DownstreamLevel.
     /// </summary>
     public string GetTargetNodeId(ConstraintType constraintType, string linkId)
     {
         ValidationHelper.IsNotEmpty(linkId);
         switch (constraintType)
         {
-            case ConstraintType.Upstream:
+            case ConstraintType.UpstreamLevel:
                 return networkElementResolver.GetLinkUpstreamNodeId(linkId, entityStore.Entities);
-            case ConstraintType.DownStream:
+            case ConstraintType.DownstreamLevel:
                 return networkElementResolver.GetLinkDownstreamNodeId(linkId, entityStore.Entities);
             default:
                 return string.Empty;

@@ -5,6 +5,8 @@ using System;
 using System.Collections.Generic;
 namespace FendaVia.Influx.Model.Hydraulic
 {
+    using FendaVia.Influx.SpecializedRepositories;
+
     /// <summary>
     /// Turns each equipment constraint into simulation control rules, choosing the rule shape from
     /// the mapping the context returns for it.

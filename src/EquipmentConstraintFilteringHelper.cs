@@ -4,6 +4,8 @@ using System.Collections.Generic;
 
 namespace FendaVia.Influx.Model.Hydraulic
 {
+    using FendaVia.Influx.SpecializedRepositories;
+
     /// <summary>
     /// Decides which constraints reach the run and clips their periods to the run and forecast
     /// window.

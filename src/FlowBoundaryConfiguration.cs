@@ -54,7 +54,7 @@ namespace FendaVia.Influx.Model.Hydraulic
 		/// </summary>
 		/// <param name="entityStore">The entity store.</param>
 		/// <returns>A readonly collection of catchments.</returns>
-		public IReadOnlyList<Catchment> GetCatchments(ReadOnlyCollection<EntityBase> entityStore)
+		public IReadOnlyList<Entities.Catchment> GetCatchments(ReadOnlyCollection<EntityBase> entityStore)
 		{
 			return this.GetAllCatchments(entityStore, true);
 		}
@@ -74,7 +74,7 @@ namespace FendaVia.Influx.Model.Hydraulic
 				{
 					// Only single catchments and catchment collections are accepted; other entity
 					// types are reported by name but ignored when catchments are gathered.
-					if (catchment is not Catchment && catchment is not CatchmentCollection)
+					if (catchment is not Entities.Catchment && catchment is not CatchmentCollection)
 					{
 						context.AddError(HydraulicResourcesUI.EntityIsNotValidForCatchment, catchment.Name);
 					}
@@ -111,16 +111,16 @@ namespace FendaVia.Influx.Model.Hydraulic
 		/// null entries are skipped. With distinct false, A listed directly and again inside a
 		/// collection yields A twice.
 		/// </summary>
-		private IReadOnlyList<Catchment> GetAllCatchments(ReadOnlyCollection<EntityBase> entityStore, bool distinct)
+		private IReadOnlyList<Entities.Catchment> GetAllCatchments(ReadOnlyCollection<EntityBase> entityStore, bool distinct)
 		{
-			List<Catchment> concat = new List<Catchment>();
+			List<Entities.Catchment> concat = new List<Entities.Catchment>();
 			foreach (var entity in this.Catchments.SelectNonNull())
 			{
 				if (entity is CatchmentCollection catchmentCollection)
 				{
-					concat.AddRange(entityStore.Where(e => e.Parent == catchmentCollection).OfType<Catchment>());
+					concat.AddRange(entityStore.Where(e => e.Parent == catchmentCollection).OfType<Entities.Catchment>());
 				}
-				else if (entity is Catchment catchment)
+				else if (entity is Entities.Catchment catchment)
 				{
 					concat.Add(catchment);
 				}

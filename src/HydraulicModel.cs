@@ -10,13 +10,10 @@ using System.Threading.Tasks;
 using FendaVia.Em2s;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.TimeSeries;
-using FendaVia.Influx.Common;
 using FendaVia.Influx.Configuration;
 using FendaVia.Influx.Entities;
 using FendaVia.Influx.Execution;
-using FendaVia.Influx.Execution.Simulation;
 using FendaVia.Influx.Spatial;
-using FendaVia.Influx.Validation;
 using Lordetro.Em2s.Configuration.Services;
 
 namespace FendaVia.Influx.Model.Hydraulic

@@ -4,7 +4,6 @@ namespace FendaVia.Influx.Model.Hydraulic
     using System.Runtime.Serialization;
     using FendaVia.Em2s;
     using FendaVia.Em2s.Configuration;
-    using FendaVia.Influx.Common;
 
     /// <summary>
     /// Defines the hydraulic model branch result save options

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using FendaVia.Em2s;
 using FendaVia.Em2s.Execution;
-using FendaVia.Influx.Operation;
 using FendaVia.Influx.Spatial.GeoJson;
 using Lordetro.Em2s.Application.Authorization;
 

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using FendaVia.ComputeManager.Client;
 using FendaVia.Em2s;
-using FendaVia.Influx.DataModel.Service;
 using FendaVia.Influx.Entities;
-using Lordetro.Aquadvanced.Worksites.Application.IWS.Service;
 using EntityModel = FendaVia.Influx.Entities.Model;
 
 namespace FendaVia.Influx.Model.Hydraulic

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using FendaVia.Em2s;
 using FendaVia.Influx.Entities;
-using Lordetro.Aquadvanced.Worksites.Application.IWS.Service;
 
 namespace FendaVia.Influx.Model.Hydraulic
 {

@@ -52,7 +52,9 @@ namespace FendaVia.Influx.Model.Hydraulic
     public enum GateTypeEnum
     {
         Guillotine,
-        Butterfly
+        Butterfly,
+        Overflow,
+        Orifice
     }
 
     public interface IEquipmentConstraintHydraulicSingleElementMapping

@@ -4,6 +4,8 @@ using FendaVia.Influx.SpecializedRepositories;
 
 namespace FendaVia.Influx.Model.Hydraulic
 {
+    using FendaVia.Influx.SpecializedRepositories;
+
     public interface IEquipmentConstraintControlRuleConversionContext
     {
         /// <summary>

@@ -134,7 +134,7 @@ public class LongitudinalProfileService : ILongitudinalProfileService
 			structure.Links.Add(new LongitudinalProfileLink(branch.LinksConfiguration[index], cumulateLength, cumulateLength + link.Length));
 			cumulateLength += link.Length;
 			var downStreamGroundPoint = new LongitudinalProfilePoint()
-				.WithCoordinate(cumulateRiverLength: cumulateLength)
+				.WithCoordinate(position: cumulateLength)
 				.WithLow(link.DownstreamRoof, waterElevationQuantity)
 				.WithHigh(link.DownstreamNode.GroundElevation, waterElevationQuantity)
 				.WithId(link.DownstreamNode.Id);

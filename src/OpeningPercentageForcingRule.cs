@@ -7,7 +7,7 @@ namespace FendaVia.Influx.Model.Hydraulic;
 
 /// <summary>
 /// Adds no members; its exact type alone makes PositionSetPointForcingRule.Build choose
-/// PositionForcingRuleType.Nappe.
+/// PositionForcingRuleType.OpeningPercentage.
 /// </summary>
 [DataContract(
 	Name = nameof(OpeningPercentageForcingRule),

@@ -23,8 +23,8 @@ public abstract class PositionSetPointForcingRule
 
 		InfluxPeriodInterval interval = new InfluxPeriodInterval(start, end);
 		// Compares the exact runtime type, so a subclass of OpeningPercentageForcingRule would get
-		// Invert, not Nappe.
-		PositionForcingRuleType forcingType = this.GetType() == typeof(OpeningPercentageForcingRule) ? PositionForcingRuleType.Nappe : PositionForcingRuleType.Invert;
+		// AbsolutePosition, not OpeningPercentage.
+		PositionForcingRuleType forcingType = this.GetType() == typeof(OpeningPercentageForcingRule) ? PositionForcingRuleType.OpeningPercentage : PositionForcingRuleType.AbsolutePosition;
 
 		GatePositionControlRule result = new GatePositionControlRule(
 			this.LinkId,

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using FendaVia.Influx.Execution;
-using FendaVia.Influx.Parameters.Generated;
 
 namespace FendaVia.Influx.Model.Hydraulic.Execution
 {

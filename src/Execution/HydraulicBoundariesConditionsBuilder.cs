@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using FendaVia.Influx.Execution;
-using FendaVia.Influx.Parameters.Generated;
-using FendaVia.Influx.ConditionalParameters;
 using FendaVia.Em2s;
-using FendaVia.Influx.Model.Hydraulic.RunModel;
 
 namespace FendaVia.Influx.Model.Hydraulic.Execution
 {

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using FendaVia.Influx.Execution;
 using FendaVia.Influx.TimeSeries;
-using FendaVia.Influx.Parameters.Generated;
 using FendaVia.Em2s;
 using FendaVia.Em2s.TimeSeries;
 

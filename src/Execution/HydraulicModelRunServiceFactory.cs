@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FendaVia.Influx.TimeSeries;
-using FendaVia.Influx.Parameters.Generated;
 using FendaVia.Em2s;
 
 namespace FendaVia.Influx.Model.Hydraulic.Execution

@@ -1,5 +1,4 @@
 using System;
-using FendaVia.Influx.Parameters.Generated;
 
 namespace FendaVia.Influx.Model.Hydraulic.Execution
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using FendaVia.Influx.Parameters.Generated;
 using FendaVia.Influx.Execution;
-using FendaVia.Influx.Model.Hydraulic.RunModel;
 
 namespace FendaVia.Influx.Model.Hydraulic.Execution
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using FendaVia.Influx.Execution;
-using FendaVia.Influx.Parameters.Generated;
 using FendaVia.Em2s;
-using FendaVia.Influx.Model.Hydraulic.RunModel;
 
 namespace FendaVia.Influx.Model.Hydraulic.Execution
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FendaVia.Em2s;
-using FendaVia.Em2s.Core.Common.Linq;
 namespace FendaVia.Influx.Model.Hydraulic.Execution
 {
     /// <summary>

@@ -1,8 +1,6 @@
 using FendaVia.Em2s;
-using FendaVia.Em2s.Core.Common;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Influx.TimeSeries;
-using Lordetro.Aquadvanced.Worksites.Application;
 
 namespace FendaVia.Influx.Model.Hydraulic.Execution;
 
