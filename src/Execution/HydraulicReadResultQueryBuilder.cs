@@ -141,7 +141,7 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
             ValidationHelper.IsNotNull(modelStructure);
             if (source.ResultType == HydraulicModelScalarDataSourceVariable.OpeningPercentage || source.ResultType == HydraulicModelScalarDataSourceVariable.GatePosition)
             {
-                return modelStructure.ContainsLink(source.ModelIdentifier) || (modelStructure.GetLinks(source.ModelIdentifier).First()).Type == LinkType.Valve;
+                return modelStructure.ContainsLink(source.ModelIdentifier) && (modelStructure.GetLinks(source.ModelIdentifier).First()).Type == LinkType.Valve;
             }
 
             if (source.ResultType == HydraulicModelScalarDataSourceVariable.Speed)
