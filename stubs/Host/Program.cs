@@ -216,16 +216,8 @@ public sealed class HostRuntime : IDisposable
         switch (verb.FirstOrDefault())
         {
             case null:
-                using (var stop = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken))
-                {
-                    App.Lifetime.ApplicationStopping.Register(stop.Cancel);
-                    await App.StartAsync(cancellationToken);
-                    output.WriteLine($"Serving on {string.Join(", ", App.Urls)}");
-                    _ = App.Services.GetRequiredService<InfluxTaskScheduler>().Start(
-                        (key, time, startup) => NewContext(new InfluxTaskExecutionContext(), time, startup, stop.Token), stop.Token);
-                    await App.WaitForShutdownAsync(cancellationToken);
-                }
-
+                await StartServingAsync(cancellationToken);
+                await App.WaitForShutdownAsync(cancellationToken);
                 return 0;
             case "run":
                 return RunManual();
@@ -244,6 +236,15 @@ public sealed class HostRuntime : IDisposable
             default:
                 throw new HostException($"Unknown verb '{verb[0]}'.");
         }
+    }
+
+    /// <summary>Serves the module's routes and starts the scheduler, which runs the registered tasks until the app stops.</summary>
+    public async Task StartServingAsync(CancellationToken cancellationToken)
+    {
+        await App.StartAsync(cancellationToken);
+        output.WriteLine($"Serving on {string.Join(", ", App.Urls)}");
+        _ = App.Services.GetRequiredService<InfluxTaskScheduler>().Start(
+            (key, time, startup) => NewContext(new InfluxTaskExecutionContext(), time, startup, App.Lifetime.ApplicationStopping), App.Lifetime.ApplicationStopping);
     }
 
     /// <summary><c>run &lt;run configuration&gt; [--time-of-forecast UTC] [--cold-start]</c>: one manual run with the task's default options.</summary>
