@@ -281,6 +281,11 @@ public sealed class HostRuntime : IDisposable
         var task = runConfiguration.CreateAssociatedOfflineTask();
         var period = runConfiguration.InfluxScheduler.Period.TimeSpan;
         var steps = singleStep ? new[] { end } : Enumerable.Range(1, (int)((end - start) / period)).Select(i => start + i * period).ToArray();
+        if (steps.Length == 0)
+        {
+            throw new HostException($"The period holds no scheduler period ({period}) to run.");
+        }
+
         var status = 0;
         foreach (var time in steps)
         {
@@ -348,7 +353,9 @@ public sealed class HostRuntime : IDisposable
     }
 
     private static DateTime ParseUtc(string text) =>
-        DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
+        DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var time)
+            ? time
+            : throw new HostException($"'{text}' is not a date and time (UTC, e.g. 2024-03-01T10:00:00Z).");
 
     private static string TakeOption(List<string> words, string name)
     {
