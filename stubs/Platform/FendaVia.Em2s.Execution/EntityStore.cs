@@ -22,11 +22,11 @@ public class EntityStore : IEntityStore, IExecutionEntityStore
 
     public void Add(EntityBase entity) => entities.Add(entity);
 
-    /// <summary>The entity with that id and type; an unknown id or another type throws an ArgumentException.</summary>
+    /// <summary>The entity with that id and type; null (default) for an unknown id or another type, left to the caller to check.</summary>
     public T GetEntity<T>(Guid id) =>
         GetEntityIfExists(id) is T entity
             ? entity
-            : throw new ArgumentException($"No {typeof(T).Name} with id {id} in the configuration.", nameof(id));
+            : default;
 
     public EntityBase GetEntityIfExists(Guid id) => entities.FirstOrDefault(e => e.Id == id);
 
