@@ -343,7 +343,7 @@ public class LongitudinalProfileService : ILongitudinalProfileService
 			foreach (var link in links)
 			{
 				var row = sample.Value.GetRowFromKey(link.Id);
-				if (row == null) continue;
+				if (row == null) { cumulativeLength += link.Length; continue; }
 				var linkData = Convert.ToDouble(row[1]);
 				// Each link value is plotted at its midpoint, e.g. a 200 m link after 300 m of
 				// upstream links goes at 400 m.
