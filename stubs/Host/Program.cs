@@ -151,11 +151,6 @@ public sealed class HostRuntime : IDisposable
         App = builder.Build();
         Store.ServiceProvider = App.Services;
         RunConfigurationBase.ServiceProvider = new ServiceProviderAdapter(App.Services);
-        foreach (var runConfiguration in Store.GetEntities<RunConfigurationBase>())
-        {
-            runConfiguration.Services = RunConfigurationBase.ServiceProvider;
-        }
-
         foreach (var module in modules)
         {
             module.Starting(new ExecutionApplicationModuleStartingContext(App.Services));

@@ -19,9 +19,6 @@ public abstract class RunConfigurationBase : InfluxEntity
     /// <summary>Services of the running host; set by the host once its container is built.</summary>
     public static FendaVia.Em2s.IServiceProvider ServiceProvider { get; set; }
 
-    /// <summary>Services of the host that loaded this configuration (several hosts may run in one process); the static ones when unset.</summary>
-    public FendaVia.Em2s.IServiceProvider Services { get; set; }
-
     [DataMember]
     [ConfigurationPersistable]
     public InfluxSchedulerConfiguration InfluxScheduler { get; set; }
@@ -42,7 +39,7 @@ public abstract class RunConfigurationBase : InfluxEntity
     [ConfigurationPersistable]
     public TimeSpan RunHistoryToKeep { get; set; }
 
-    public T GetService<T>() => (Services ?? ServiceProvider).GetService<T>();
+    public T GetService<T>() => ServiceProvider.GetService<T>();
 
     public abstract ITaskWithRunConfiguration CreateAssociatedTask();
 
