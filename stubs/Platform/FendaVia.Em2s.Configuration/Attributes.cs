@@ -22,10 +22,7 @@ public class PositiveValueAttribute : Attribute
 
     public PositiveValueAttribute(bool allowZero)
     {
-        AllowZero = allowZero;
     }
-
-    public bool AllowZero { get; }
 }
 
 [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = false)]

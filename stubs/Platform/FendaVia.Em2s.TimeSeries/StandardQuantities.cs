@@ -20,7 +20,7 @@ public enum StandardQuantities
 [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
 public sealed class StandardInfluxQuantityAttribute : Attribute
 {
-    public StandardInfluxQuantityAttribute(StandardQuantities quantity) => Quantity = quantity;
-
-    public StandardQuantities Quantity { get; }
+    public StandardInfluxQuantityAttribute(StandardQuantities quantity)
+    {
+    }
 }

@@ -10,8 +10,6 @@ namespace FendaVia.Em2s.TimeSeries;
 /// <summary>Marker of a time series, whatever its value type.</summary>
 public interface ITimeSeriesBase
 {
-    Guid Id { get; }
-
     string Name { get; }
 }
 

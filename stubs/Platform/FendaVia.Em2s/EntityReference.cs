@@ -34,10 +34,7 @@ public class EntityReference<T> : IEntityReference where T : EntityBase
     /// <param name="isOwned">True when the referenced entity belongs to (is managed by) the referencing one.</param>
     public EntityReference(bool isOwned)
     {
-        IsOwned = isOwned;
     }
-
-    public bool IsOwned { get; }
 
     /// <summary>Id of the referenced entity; set by the configuration loader, or by setting <see cref="Instance"/>.</summary>
     public Guid? Id { get; set; }

@@ -32,36 +32,20 @@ public class LocalizableString
     public override string ToString() => text();
 }
 
-/// <summary>Display name of a type or member, read from a resource class.</summary>
+/// <summary>Names the resource holding the display name of a type or member (the stand-in shows none).</summary>
 [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
 public class LocalizableDisplayNameAttribute : Attribute
 {
     public LocalizableDisplayNameAttribute(Type resourceType, string resourceName)
     {
-        ResourceType = resourceType;
-        ResourceName = resourceName;
     }
-
-    public Type ResourceType { get; }
-
-    public string ResourceName { get; }
-
-    public string DisplayName => LocalizableString.FromResource(ResourceType, ResourceName).ToString();
 }
 
-/// <summary>Display name of an enum member, read from a resource class.</summary>
+/// <summary>Names the resource holding the display name of an enum member (the stand-in shows none).</summary>
 [AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
 public class LocalizableEnumMemberDisplayNameAttribute : Attribute
 {
     public LocalizableEnumMemberDisplayNameAttribute(Type resourceType, string resourceName)
     {
-        ResourceType = resourceType;
-        ResourceName = resourceName;
     }
-
-    public Type ResourceType { get; }
-
-    public string ResourceName { get; }
-
-    public string DisplayName => LocalizableString.FromResource(ResourceType, ResourceName).ToString();
 }

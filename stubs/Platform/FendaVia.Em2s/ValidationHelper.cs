@@ -94,13 +94,10 @@ public static class ValidationHelper
 /// <summary>A request argument is missing or malformed; the web host answers it with HTTP 400.</summary>
 public class WebServiceValidationException : Exception
 {
-    public WebServiceValidationException(string parameterName, string message)
+    public WebServiceValidationException(string message)
         : base(message)
     {
-        ParameterName = parameterName;
     }
-
-    public string ParameterName { get; }
 }
 
 /// <summary>Checks of web request arguments; failures throw <see cref="WebServiceValidationException"/>.</summary>
@@ -110,7 +107,7 @@ public static class WebServiceValidationHelper
     {
         if (value is null)
         {
-            throw new WebServiceValidationException(parameterName, $"The parameter '{parameterName}' is required.");
+            throw new WebServiceValidationException($"The parameter '{parameterName}' is required.");
         }
     }
 
@@ -118,7 +115,7 @@ public static class WebServiceValidationHelper
     {
         if (string.IsNullOrWhiteSpace(value))
         {
-            throw new WebServiceValidationException(parameterName, $"The parameter '{parameterName}' must not be empty.");
+            throw new WebServiceValidationException($"The parameter '{parameterName}' must not be empty.");
         }
     }
 
@@ -127,7 +124,7 @@ public static class WebServiceValidationHelper
     {
         if (!DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out DateTime result))
         {
-            throw new WebServiceValidationException(parameterName, $"The parameter '{parameterName}' is not a valid date: '{value}'.");
+            throw new WebServiceValidationException($"The parameter '{parameterName}' is not a valid date: '{value}'.");
         }
 
         return result;

@@ -60,8 +60,6 @@ public class ConfigurationExportManager : IConfigurationExportManager
 {
     private readonly List<KeyValuePair<string, IConfigurationEntityExportDefinition>> definitions = new();
 
-    public IReadOnlyList<KeyValuePair<string, IConfigurationEntityExportDefinition>> Definitions => definitions;
-
     /// <summary>Adds a definition; registering a file name again replaces its definition.</summary>
     public IConfigurationExportManager Register(string fileName, IConfigurationEntityExportDefinition definition)
     {

@@ -34,9 +34,6 @@ namespace FendaVia.Influx.EquipmentConstraint
         /// <summary>The configuration's constraints (filled by the loader).</summary>
         public List<EquipmentConstraint> Constraints { get; } = new();
 
-        /// <summary>The worksite configuration a module injected (last one wins).</summary>
-        public WorksiteConfiguration WorksiteConfiguration { get; private set; }
-
         /// <summary>
         /// Copies of the constraints overlapping [StartDate, EndDate] of the query, each passed through every
         /// extender whose custom field it carries. Callers may change the copies freely.
@@ -77,9 +74,9 @@ namespace FendaVia.Influx.EquipmentConstraint
             return result;
         }
 
+        /// <summary>The worksite field settings only shape the platform's worksite forms: nothing here keeps them.</summary>
         public void InjectConfiguration(WorksiteConfiguration configuration)
         {
-            WorksiteConfiguration = configuration;
         }
     }
 }

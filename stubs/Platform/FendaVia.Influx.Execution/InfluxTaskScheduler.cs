@@ -29,17 +29,6 @@ public sealed class InfluxTaskScheduler : ITaskRegistrationService
         return Task.WhenAll(loops.ToArray());
     }
 
-    /// <summary>Runs the registered task once, now, with the given context (manual run); failures are thrown.</summary>
-    public void RunOnce(string key, IInfluxTaskExecutionContext context)
-    {
-        if (!tasks.TryGetValue(key, out var entry))
-        {
-            throw new KeyNotFoundException($"No task is registered under '{key}'.");
-        }
-
-        entry.Task.Execute(context);
-    }
-
     private static async Task ScheduleAsync(string key, ITaskWithRunConfiguration task, TaskConfiguration configuration,
         Func<string, DateTime, bool, IInfluxTaskExecutionContext> contextFactory, CancellationToken cancellationToken)
     {

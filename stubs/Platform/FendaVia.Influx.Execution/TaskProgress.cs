@@ -10,28 +10,24 @@ public class TaskProgress
     /// <param name="name">Name of the task.</param>
     /// <param name="writer">Where operations are written (Console.Out when null).</param>
     public TaskProgress(string name, TextWriter writer = null)
-        : this(name, 100, writer ?? Console.Out, 0)
+        : this(name, writer ?? Console.Out, 0)
     {
     }
 
-    private TaskProgress(string name, int weight, TextWriter writer, int depth)
+    private TaskProgress(string name, TextWriter writer, int depth)
     {
         Name = name;
-        Weight = weight;
         this.writer = writer;
         this.depth = depth;
     }
 
     public string Name { get; }
 
-    /// <summary>Share of the parent task this sub-task stands for.</summary>
-    public int Weight { get; }
-
     public ICollection<TaskProgress> SubTasks { get; } = new List<TaskProgress>();
 
     public TaskProgress CreateSubTask(string name, int weight)
     {
-        var subTask = new TaskProgress(name, weight, writer, depth + 1);
+        var subTask = new TaskProgress(name, writer, depth + 1);
         SubTasks.Add(subTask);
         return subTask;
     }

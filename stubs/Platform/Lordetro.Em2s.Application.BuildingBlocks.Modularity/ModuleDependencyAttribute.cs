@@ -6,9 +6,5 @@ public sealed class ModuleDependencyAttribute : Attribute
 {
     public ModuleDependencyAttribute(Type moduleType)
     {
-        ModuleType = moduleType;
     }
-
-    /// <summary>The module type the decorated module depends on (read by the host).</summary>
-    public Type ModuleType { get; }
 }
