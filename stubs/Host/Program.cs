@@ -16,7 +16,6 @@ using FendaVia.Influx.Configuration.Export;
 using FendaVia.Influx.EquipmentConstraint;
 using FendaVia.Influx.Execution;
 using FendaVia.Influx.Model.Hydraulic;
-using FendaVia.Influx.Model.Hydraulic.Execution;
 using FendaVia.Influx.Module;
 using FendaVia.Influx.OfflineSimulation;
 using HydraulicEngine;
