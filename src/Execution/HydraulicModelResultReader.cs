@@ -471,13 +471,13 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
         }
 
         /// <summary>
-        /// Returns true when the check is not mandatory or the series exists. For example, with the
-        /// check mandatory and a null series it returns false, so the series is skipped. With the
-        /// check off it returns true even for a null series.
+        /// Returns true when the check is mandatory or the series exists. For example, with the
+        /// check off and a null series it returns false, so the series is skipped. With the
+        /// check mandatory it returns true even for a null series, whose conversion then throws.
         /// </summary>
         private bool IsModelSerieToAddToResult(KeyValueTableTimeSeries serie)
         {
-            return !areModelSeriesCheckMandatoryForReading || serie != null;
+            return areModelSeriesCheckMandatoryForReading || serie != null;
         }
         #endregion Methods
     }

@@ -284,6 +284,7 @@ public class ScheduledRunTests
             ModelResultOption = { SaveFlowResults = false, SaveSpeedResults = false, SaveVolumeResults = false },
             BranchResultOption = { SaveLevelResults = false, SaveSpeedResults = false }
         };
+        runConfiguration.Model.LevelPercentageTimeSeries = null; // a missing model series is skipped
         var runService = new FixedResults();
 
         var result = runtime.App.Services.GetRequiredService<IHydraulicModelResultReader>().Read(runService, new HydraulicModelResultReadingContext
@@ -294,7 +295,7 @@ public class ScheduledRunTests
             Progress = new TaskProgress("Reading", TextWriter.Null)
         });
 
-        Assert.Equal(new[] { "Branch flow", "Model level", "Model level %" }, result.KeyValueTimeSeriesTimeValues.Select(s => s.TimeSeries.Name).Order());
+        Assert.Equal(new[] { "Branch flow", "Model level" }, result.KeyValueTimeSeriesTimeValues.Select(s => s.TimeSeries.Name).Order());
         Assert.Equal("Branch volume", result.ScalarTimeSeriesTimeValues.Single().TimeSeries.Name); // read whatever the options
         Assert.Equal(new[] { 2d, 4 }, result.ScalarTimeSeriesTimeValues.Single().TimeValues.Select(v => v.Value)); // both links' volumes
         Assert.DoesNotContain(runService.Query.Elements, e => e.Type == HydraulicModelResultType.Speed); // neither option asks for speeds
