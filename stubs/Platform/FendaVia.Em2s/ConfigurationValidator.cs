@@ -3,13 +3,12 @@ namespace FendaVia.Em2s;
 
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.Execution;
-using FendaVia.Em2s.TimeSeries;
 
 public static class ConfigurationValidator
 {
     /// <summary>
     /// Validates every entity of the store (object pass, then configuration pass), the nested objects
-    /// that validate themselves, and each time series' source. An exception thrown by a validation
+    /// that validate themselves (a time series validates its source in its own OnValidate). An exception thrown by a validation
     /// becomes an error of that entity. Returns all messages, errors and warnings.
     /// </summary>
     public static IReadOnlyList<ObjectValidationError> Validate(EntityStore store)
@@ -32,12 +31,6 @@ public static class ConfigurationValidator
             foreach (IConfigurationVersionValidatableObject item in nested.OfType<IConfigurationVersionValidatableObject>())
             {
                 Run(context, item, () => item.Validate(configurationContext));
-            }
-
-            if (entity is TimeSeriesBase { Source: { } source })
-            {
-                Run(context, source, () => source.Validate(objectContext));
-                Run(context, source, () => source.Validate(configurationContext));
             }
 
             messages.AddRange(context.Messages);
