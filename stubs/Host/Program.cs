@@ -168,17 +168,13 @@ public sealed class HostRuntime : IDisposable
         services.AddSingleton(Store);
         services.AddSingleton<IEntityStore>(Store);
         services.AddSingleton<IExecutionEntityStore>(Store);
-        services.AddSingleton(sp => new EquipmentConstraintManager(sp.GetServices<EquipmentConstraintExtender>()));
-        services.AddSingleton<IEquipmentConstraintManager>(sp =>
+        services.AddSingleton(sp =>
         {
-            var manager = sp.GetRequiredService<EquipmentConstraintManager>();
-            if (manager.Constraints.Count == 0)
-            {
-                manager.Constraints.AddRange(loader.EquipmentConstraints.Select(c => c.Constraint));
-            }
-
+            var manager = new EquipmentConstraintManager(sp.GetServices<EquipmentConstraintExtender>());
+            manager.Constraints.AddRange(loader.EquipmentConstraints.Select(c => c.Constraint));
             return manager;
         });
+        services.AddSingleton<IEquipmentConstraintManager>(sp => sp.GetRequiredService<EquipmentConstraintManager>());
         services.AddSingleton<ConfigurationExportManager>();
         services.AddSingleton<IConfigurationExportManager>(sp => sp.GetRequiredService<ConfigurationExportManager>());
         services.AddSingleton(sp => new PersistingTimeSeriesManager(SamplesFolder));
