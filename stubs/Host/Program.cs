@@ -226,7 +226,7 @@ public sealed class HostRuntime : IDisposable
 
                 return 0;
             case "configurator":
-                ConfiguratorPrinter.Print(Configurator, output);
+                ConfiguratorPrinter.Print(Configurator, App.Services.GetRequiredService<EquipmentConstraintManager>().Configurations, output);
                 return 0;
             default:
                 throw new HostException($"Unknown verb '{verb[0]}'.");

@@ -76,7 +76,10 @@ public class ExportAndConfiguratorTests
             + "    child ModelValve\n    child ModelWeir\n    child ModelStorageTank\n    child RainBoundaryConfiguration\n"
             + "    child FlowBoundaryConfiguration\n    child LevelBoundaryConfiguration\n    child HydraulicModelMapViewConfiguration\n"
             + "    folder \"Boundary conditions\": RainBoundaryConfiguration\n    folder \"Map view\": HydraulicModelMapViewConfiguration\n"
-            + "    folder \"Valve control rules\": ModelValveControlRule\n    folder \"Pump control rules\": ModelPumpControlRule\n",
+            + "    folder \"Valve control rules\": ModelValveControlRule\n    folder \"Pump control rules\": ModelPumpControlRule\n"
+            + $"Worksite fields\n  PrioriteSurMesureTerrain (tab \"{HydraulicResourcesUI.WorksiteTab}\", label \"{HydraulicResourcesUI.WorksiteTab}\")\n"
+            + $"    option 1 \"{HydraulicResourcesUI.SkipPriority}\"\n    option 2 \"{HydraulicResourcesUI.OverrideObservedAndForecastPriority}\"\n"
+            + $"    option 4 \"{HydraulicResourcesUI.OverrideForecastPriority}\"\n",
             lines);
     }
 

@@ -22,12 +22,16 @@ public class StartTests
         var configuration = ServedHost.Configuration();
         ServedHost.Entity(configuration, "Test branch")["LinksConfiguration"] = new JArray();
         ServedHost.Entity(configuration, "Test run")["RunHistoryToKeep"] = "01:00:00";
+        ServedHost.Entity(configuration, "Test branch")["MaximumStorageVolume"] = -1;
+        ((JObject)ServedHost.Entity(configuration, "Flow map")["TimeSeries"][0]).Remove("ColorScale");
 
         var (code, output) = await ServedHost.RunVerbAsync(ServedHost.Arguments(configuration));
 
         Assert.NotEqual(0, code);
         Assert.Contains($"Error: Test branch: {FendaVia.Influx.Model.Hydraulic.HydraulicResourcesUI.BranchLinksListIsEmpty}", output);
         Assert.Contains($"Error: Test run: {FendaVia.Influx.Model.Hydraulic.HydraulicResourcesUI.RunHistoryLesserThanInitialization}", output);
+        Assert.Contains($"Error: Test branch: {FendaVia.Influx.Model.Hydraulic.HydraulicResourcesUI.MaximumStorageVolume}: the value must not be negative.", output);
+        Assert.Contains($"Error: Flow map: HydraulicModelMapViewTimeSeriesConfiguration: {FendaVia.Influx.Model.Hydraulic.HydraulicResourcesUI.ColorScale}: the reference", output);
         Assert.DoesNotContain("Configuration published", output);
     }
 }

@@ -10,19 +10,26 @@ public class ConfigurationPersistableAttribute : Attribute
 [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = false)]
 public class PositiveTimeSpanAttribute : Attribute
 {
+    /// <summary>True when zero passes; a negative value never does.</summary>
     public bool AllowZero { get; set; }
 }
 
 [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = false)]
 public class PositiveValueAttribute : Attribute
 {
+    /// <summary>Zero passes: a member's unset default is zero (ModelBranch warns of it instead).</summary>
     public PositiveValueAttribute()
+        : this(true)
     {
     }
 
     public PositiveValueAttribute(bool allowZero)
     {
+        AllowZero = allowZero;
     }
+
+    /// <summary>True when zero passes; a negative value never does.</summary>
+    public bool AllowZero { get; }
 }
 
 [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = false)]

@@ -32,13 +32,16 @@ public class LocalizableString
     public override string ToString() => text();
 }
 
-/// <summary>Names the resource holding the display name of a type or member (the stand-in shows none).</summary>
+/// <summary>Names the resource holding the display name of a type or member (validation messages show it).</summary>
 [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
 public class LocalizableDisplayNameAttribute : Attribute
 {
     public LocalizableDisplayNameAttribute(Type resourceType, string resourceName)
     {
+        DisplayName = LocalizableString.FromResource(resourceType, resourceName);
     }
+
+    public LocalizableString DisplayName { get; }
 }
 
 /// <summary>Names the resource holding the display name of an enum member (the stand-in shows none).</summary>

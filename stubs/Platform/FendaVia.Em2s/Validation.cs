@@ -112,6 +112,10 @@ public class ObjectValidationContext : IObjectValidationContext, IConfigurationV
         }
     }
 
+    /// <summary>An error of a persisted member of the entity or of one of its nested objects, named by its display name.</summary>
+    public void AddMemberError(object owner, string member, string message) =>
+        AddError(new ObjectValidationError(ObjectValidationErrorType.Error, $"{Prefix(owner)}{member}: {message}"));
+
     public void AddValidationExceptionError(object source, Exception exception) =>
         AddError(new ObjectValidationError(ObjectValidationErrorType.Error,
             $"{Prefix(source)}validation failed: {exception.Message}"));

@@ -74,9 +74,9 @@ namespace FendaVia.Influx.EquipmentConstraint
             return result;
         }
 
-        /// <summary>The worksite field settings only shape the platform's worksite forms: nothing here keeps them.</summary>
-        public void InjectConfiguration(WorksiteConfiguration configuration)
-        {
-        }
+        /// <summary>The worksite settings the modules injected (their custom fields shape the worksite forms).</summary>
+        public List<WorksiteConfiguration> Configurations { get; } = new();
+
+        public void InjectConfiguration(WorksiteConfiguration configuration) => Configurations.Add(configuration);
     }
 }

@@ -4,8 +4,6 @@ namespace FendaVia.Influx.SpecializedRepositories;
 /// <summary>What a constraint acts on.</summary>
 public enum ConstraintType
 {
-    Upstream = 0,
-    DownStream = 1,
     PumpState = 2,
     PumpFlow = 3,
     Flow = 4,

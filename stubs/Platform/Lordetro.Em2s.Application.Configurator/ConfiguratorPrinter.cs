@@ -1,4 +1,5 @@
 // Stand-in for the platform's configurator UI: runs the registered form and tree builders and prints what they declared as plain text.
+using Lordetro.Aquadvanced.Worksites.Application.Management;
 using Lordetro.Em2s.Configuration.Services;
 using Lordetro.Em2s.Configuration.Services.ConfigurationTree;
 
@@ -8,9 +9,10 @@ public static class ConfiguratorPrinter
 {
     /// <summary>
     /// Instantiates every registered form metadata builder and tree builder, applies them, and writes
-    /// per form type its groups with shown and hidden fields in order, and per hierarchy its children and folders.
+    /// per form type its groups with shown and hidden fields in order, per hierarchy its children and folders,
+    /// then the worksite custom fields with their tab, label and options.
     /// </summary>
-    public static void Print(ConfiguratorOptions options, TextWriter writer)
+    public static void Print(ConfiguratorOptions options, IEnumerable<WorksiteConfiguration> worksiteConfigurations, TextWriter writer)
     {
         var formService = new FormMetadataService();
         foreach (var builderType in options.FormMetadataBuilderTypes)
@@ -67,6 +69,16 @@ public static class ConfiguratorPrinter
             foreach (var folder in hierarchy.Folders)
             {
                 writer.WriteLine($"    folder \"{folder.Name}\": {folder.ChildType.Name}");
+            }
+        }
+
+        writer.WriteLine("Worksite fields");
+        foreach (var field in worksiteConfigurations.SelectMany(c => c.WorksiteCustomFieldsSettings))
+        {
+            writer.WriteLine($"  {field.Id} (tab \"{field.Value.Tab}\", label \"{field.Label}\")");
+            foreach (var option in field.Value.List)
+            {
+                writer.WriteLine($"    option {option.Id} \"{option.Value}\"");
             }
         }
     }
