@@ -308,8 +308,8 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
                 // The volume reader below leaves equipment links out.
                 Link[] links = model.ModelStructure.GetAllLinks().ToArray();
 
-                // When the mandatory check is off, a null model series still goes to the
-                // conversion service.
+                // When the mandatory check is off, a null model series is skipped, not handed to
+                // the conversion service.
                 if (IsModelSerieToAddToResult(model.LevelTimeSeries))
                 {
                     TimeSeriesTimeValues<TableField> reference = resultConversionService.GetLinksTimeSeriesTimeValues(links, model.LevelTimeSeries, results, HydraulicModelResultType.WaterLevel);
@@ -398,7 +398,7 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
                                                                      .SelectNonNull());
             }
 
-            // The model speed series needs both the save option and, when the check is mandatory,
+            // The model speed series needs both the save option and, unless the check is mandatory,
             // a configured series.
             if (options.ModelResultOption.SaveSpeedResults && IsModelSerieToAddToResult(model.SpeedTimeSeries))
             {

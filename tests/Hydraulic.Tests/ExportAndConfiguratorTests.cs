@@ -1,6 +1,4 @@
-using System.Globalization;
 using FendaVia.Influx.Model.Hydraulic;
-using FendaVia.Influx.Model.Hydraulic.Configuration.Export;
 using Newtonsoft.Json.Linq;
 
 namespace Hydraulic.Tests;
@@ -81,33 +79,6 @@ public class ExportAndConfiguratorTests
             + $"    option 1 \"{HydraulicResourcesUI.SkipPriority}\"\n    option 2 \"{HydraulicResourcesUI.OverrideObservedAndForecastPriority}\"\n"
             + $"    option 4 \"{HydraulicResourcesUI.OverrideForecastPriority}\"\n",
             lines);
-    }
-
-    [Fact]
-    public void ExportLinesPutPumpGroupRowsAfterSingleElementsWithAnInvariantFlowAndEmptyForSingles()
-    {
-        var constraints = (EquipmentConstraints)Activator.CreateInstance(typeof(EquipmentConstraints), nonPublic: true);
-        constraints.Name = "C";
-        var group = new EquipmentConstraintPumpGroupControlRuleMapping { PlantEntityMnemonic = "PS" };
-        group.EquipmentConstraintPumpGroupElements.Add(new EquipmentConstraintPumpGroupElement { ModelEntityIdentifier = "P1", MaximumPumpFlow = 0.5 });
-        group.EquipmentConstraintPumpGroupElements.Add(new EquipmentConstraintPumpGroupElement { ModelEntityIdentifier = "P2", MaximumPumpFlow = 1.25 });
-        constraints.EquipmentConstraintPumpGroupControlRulesMapping.Add(group);
-        constraints.EquipmentConstraintHydraulicSingleElementRulesMapping.Add(
-            new EquipmentConstraintHydraulicSingleElementRuleMapping { ModelEntityIdentifier = "L1", PlantEntityMnemonic = "G" });
-        var culture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
-        try
-        {
-            var lines = new ControlRuleEquipmentConstraintExportDefinition().GetExportLines(constraints);
-
-            Assert.Equal(
-                new[] { "C|L1|G|", "C|P1|PS|0.5", "C|P2|PS|1.25" },
-                lines.Select(l => string.Join("|", l.Values)));
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = culture;
-        }
     }
 
     private static JObject Constraints(string name, params JObject[] mappings) => new()

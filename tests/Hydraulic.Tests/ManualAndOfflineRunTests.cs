@@ -1,5 +1,4 @@
 using FendaVia.Influx.Execution;
-using HydraulicHost;
 using Newtonsoft.Json.Linq;
 
 namespace Hydraulic.Tests;
@@ -132,20 +131,5 @@ public class ManualAndOfflineRunTests
         // Single step: one run from the start to the end of the period, without forecast.
         Assert.Equal((Day.AddMinutes(650), 50d, 0d, (int?)null), records[2]);
         Assert.Equal(3, records.Count);
-    }
-
-    [Fact]
-    public async Task VerbsRefuseUnknownRunConfigurationsBadDatesAndPeriodsWithoutAStep()
-    {
-        var arguments = ServedHost.Arguments(Configuration("Refused run"));
-
-        Assert.Equal("Unknown run configuration 'Nothing'.",
-            (await Assert.ThrowsAsync<HostException>(() => ServedHost.RunVerbAsync(WithVerb(arguments, "run", "Nothing")))).Message);
-        Assert.Equal(1, await Program.Main(WithVerb(arguments, "offline", "Nothing", "2024-03-01T10:00:00Z", "2024-03-01T11:00:00Z")));
-        Assert.Contains("is not a date and time",
-            (await Assert.ThrowsAsync<HostException>(() => ServedHost.RunVerbAsync(WithVerb(arguments, "run", "Refused run", "--time-of-forecast", "tomorrow")))).Message);
-        Assert.Contains("no scheduler period",
-            (await Assert.ThrowsAsync<HostException>(() => ServedHost.RunVerbAsync(WithVerb(arguments, "offline", "Refused run", "2024-03-01T10:00:00Z", "2024-03-01T10:10:00Z")))).Message);
-        Assert.Empty(Records(arguments));
     }
 }

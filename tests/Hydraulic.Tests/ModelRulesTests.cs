@@ -49,8 +49,7 @@ public class ModelRulesTests
         var merged = new ControlRuleMergeService().Merge(new ControlRuleBase[] { low, high, other }).ToList();
 
         var onL = merged.Where(r => r.LinkId == "L").Select(r => ((r.StartTime - t0).TotalHours, (r.EndTime - t0).TotalHours, r.Value)).ToList();
-        Assert.Equal((0d, 5d, 1.0), onL[0]);
-        Assert.Equal((5d, 8d, 2.0), onL[1]);
+        Assert.Equal(new[] { (0d, 5d, 1.0), (5d, 8d, 2.0), (8d, 10d, 1.0) }, onL);
         Assert.Single(merged, r => r.LinkId == "M");
     }
 }
