@@ -60,11 +60,10 @@ public class ControlRuleBuilder
         {
             controlRule = new FlowControlRule(linkId, interval, priority, value);
         }
-        else if (initialRule is GatePositionControlRule)
+        else if (initialRule is GatePositionControlRule gateRule)
         {
-            // The rebuilt gate rule always uses AbsolutePosition, whatever forcing type the source
-            // rule had.
-            controlRule = new GatePositionControlRule(linkId, interval, priority, value, PositionForcingRuleType.AbsolutePosition);
+            // The rebuilt gate rule keeps the forcing type of the source rule.
+            controlRule = new GatePositionControlRule(linkId, interval, priority, value, gateRule.OriginType);
         }
         else if (initialRule is PumpStateControlRule)
         {

@@ -41,7 +41,7 @@ namespace FendaVia.Influx.Model.Hydraulic
             {
                 // constraint is outdated (endTime is before constraint start or constraint end) or has a restricted priority
                 if (!IsEquipmentConstraintToSkip(equipmentConstraint.Priority, forecastTime,
-                    equipmentConstraint.EndDate))
+                    equipmentConstraint.EndDate) && equipmentConstraint.EndDate >= startTime && equipmentConstraint.StartDate <= endTime)
                 {
                     if (equipmentConstraint.StartDate < startTime)
                         equipmentConstraint.StartDate = startTime; // truncate starting time of constraint if earlier than run
@@ -53,8 +53,7 @@ namespace FendaVia.Influx.Model.Hydraulic
                     if (forecastTime != null && equipmentConstraint.Priority == EquipmentConstraintPriority.OverrideForecast && equipmentConstraint.StartDate < forecastTime.Value)
                         equipmentConstraint.StartDate = forecastTime.Value; // truncate starting time of constraint if earlier than forecast time
 
-                    // Reached when the constraint lies wholly outside the run window, for example
-                    // one ending before the run starts.
+                    // Reached only by a constraint whose own start is after its end.
                     if (equipmentConstraint.StartDate > equipmentConstraint.EndDate)
                        throw new InvalidOperationException($"Invalid Equipment constraint : {equipmentConstraint.Id} - Name: {equipmentConstraint.Name} - Start: {equipmentConstraint.StartDate} - End: {equipmentConstraint.EndDate}");
                     yield return equipmentConstraint;

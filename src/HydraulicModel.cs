@@ -301,11 +301,11 @@ namespace FendaVia.Influx.Model.Hydraulic
 
         /// <inheritdoc />
         public string GetLinkDownstreamNodeId(string linkId, IEnumerable<IEntityBase> entities) =>
-            this.modelStructure.GetLinks(new[] { linkId }).Single().DownstreamNodeId;
+            this.ModelStructure.GetLinks(new[] { linkId }).Single().DownstreamNodeId;
 
         /// <inheritdoc />
         public string GetLinkUpstreamNodeId(string linkId, IEnumerable<IEntityBase> entities) =>
-            this.modelStructure.GetLinks(new[] { linkId }).Single().UpstreamNodeId;
+            this.ModelStructure.GetLinks(new[] { linkId }).Single().UpstreamNodeId;
 
         /// <summary>
         /// Keeps the live structure and its serialized text in step. Setting only the field would
@@ -444,12 +444,11 @@ namespace FendaVia.Influx.Model.Hydraulic
             var equipmentConstraintsList = context.EntityStore.GetAll<EquipmentConstraints>()
                 .Where(e => e.ModelId == this.Id);
 
-            // Declared outside the loop, so invalid ids pile up from one constraint set to the
-            // next. A later set reports the earlier sets' ids again.
-            var invalidLinkIdentifiers = new List<string>();
-
             foreach (var equipmentConstraintsItem in equipmentConstraintsList)
             {
+                // Each constraint set reports only its own invalid ids.
+                var invalidLinkIdentifiers = new List<string>();
+
                 // A mapping with an empty identifier or mnemonic is reported once per constraint
                 // set, however many mappings fail.
                 if (equipmentConstraintsItem.EquipmentConstraintHydraulicSingleElementRulesMapping
@@ -477,9 +476,8 @@ namespace FendaVia.Influx.Model.Hydraulic
                 // message.
                 foreach (var link in modelLinkIdentifiers)
                 {
-                    // ModelStructure is not null-checked here. This validation path does not guard
-                    // for a missing structure.
-                    if (!this.ModelStructure.ContainsLink(link))
+                    // Without a structure no link exists, so every id is reported.
+                    if (this.ModelStructure?.ContainsLink(link) != true)
                     {
                         invalidLinkIdentifiers.Add(link);
                     }

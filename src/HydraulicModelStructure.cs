@@ -71,8 +71,7 @@ namespace FendaVia.Influx.Model.Hydraulic
 
         /// <summary>
         /// Replaces the whole model. Checks run in order: duplicate nodes, duplicate links, link
-        /// ends, then duplicate catchments. A failure at a later check leaves nodes, and possibly
-        /// links, already replaced.
+        /// ends, then duplicate catchments. Nothing is replaced until every check has passed.
         /// </summary>
         public void SetModel(Node[] nodes, Link[] links, Catchment[] catchments)
         {
@@ -94,20 +93,17 @@ namespace FendaVia.Influx.Model.Hydraulic
                 throw new Exception("Duplicate links found : " + string.Join(",", duplicateLinks));
             }
             
-            // Nodes must be stored before the link check, which looks ends up in this new set
-            // rather than the old one.
-            this.nodes = nodesById.ToDictionary(n => n.Key, n => n.First());
+            // The link check looks ends up in the new set of nodes rather than the old one.
+            var newNodes = nodesById.ToDictionary(n => n.Key, n => n.First());
 
             // Only the referenced node objects are checked, by their Id. A null end passes, and
             // UpstreamNodeId and DownstreamNodeId are not looked at.
-            var invalidLinks = links.Where(l => l.DownstreamNode != null && !this.nodes.ContainsKey(l.DownstreamNode.Id) || l.UpstreamNode != null && !this.nodes.ContainsKey(l.UpstreamNode.Id)).ToList();
+            var invalidLinks = links.Where(l => l.DownstreamNode != null && !newNodes.ContainsKey(l.DownstreamNode.Id) || l.UpstreamNode != null && !newNodes.ContainsKey(l.UpstreamNode.Id)).ToList();
             
             if (invalidLinks.Count > 0)
             {
                 throw new Exception("Links contains invalid links : " + string.Join(",", invalidLinks.Select(l => l.Id)));
             }
-            
-            this.links = linksById.ToDictionary(n => n.Key, n => n.First());
 
             // A duplicate catchment id is reported here, before ToDictionary could throw its own
             // less specific error.
@@ -118,6 +114,8 @@ namespace FendaVia.Influx.Model.Hydraulic
                 throw new Exception("Duplicate catchments found : " + string.Join(",", duplicatedCatchments));
             }
             
+            this.nodes = newNodes;
+            this.links = linksById.ToDictionary(n => n.Key, n => n.First());
             this.catchments = catchments.ToDictionary(n => n.Id, n => n);
         }
         

@@ -55,7 +55,7 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
                     persistence.Add( this.SaveForecastTimeSeriesDataSamplesAsync( forecastTimeSeriesDataSamplesCollection, dispatcher, query.ModelName, cancellationToken ) );
 
 
-                var observedTableFieldTimeSeriesDataSamplesCollection = this.GetObservedTimeSeriesDataSamples( query.KeyValueTimeSeriesTimeValues, query.CurrentTime ).ToArray();
+                var observedTableFieldTimeSeriesDataSamplesCollection = this.GetObservedTimeSeriesDataSamples( query.KeyValueTimeSeriesTimeValues, query.TimeOfForecast ).ToArray();
                 if (observedTableFieldTimeSeriesDataSamplesCollection.Length > 0)
                     persistence.Add( this.SaveObservedTimeSeriesDataSamplesAsync( observedTableFieldTimeSeriesDataSamplesCollection, dispatcher, query.ModelName, cancellationToken ) );
 

@@ -16,7 +16,8 @@ public class HydraulicModelRainBoundariesConditionsConverter : IHydraulicModelRa
     private readonly IExecutionEntityStore entityStore;
     /// <summary>
     /// Cache of entity id to mapping state, kept for the converter's lifetime; a null value records
-    /// an id that resolved to no named entity so it is not looked up again.
+    /// an id that resolved to no named entity so it is not looked up again. Only the name is reused
+    /// from it: whether the entity is mapped is decided for each configuration.
     /// </summary>
     private readonly Dictionary<Guid, EntityMappingState> entityMappingStates;
 
@@ -141,7 +142,7 @@ public class HydraulicModelRainBoundariesConditionsConverter : IHydraulicModelRa
     {
         if (entityMappingStates.TryGetValue(id, out EntityMappingState entityMappingState))
         {
-            return entityMappingState;
+            return entityMappingState == null ? null : new EntityMappingState { EntityName = entityMappingState.EntityName, IsMapped = mappedEntitiesNames.Contains(entityMappingState.EntityName) };
         }
 
         EntityBase entity = entityStore.GetEntityIfExists(id);

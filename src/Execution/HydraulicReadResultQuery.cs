@@ -49,14 +49,15 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
         }
 
         /// <summary>
-        /// Merges into the first element of the same Type instead of adding a second one.
+        /// Merges into the first element of the same Type and pollutant name instead of adding a
+        /// second one.
         /// </summary>
         public void AddReadResultsToElement(HydraulicReadResultElement element)
         {
             ValidationHelper.IsNotNull(element);
             if (element.IsNotEmpty)
             {
-                var existingElementsForType = Elements.FirstOrDefault(t => t.Type == element.Type);
+                var existingElementsForType = Elements.FirstOrDefault(t => t.Type == element.Type && t.PollutantName == element.PollutantName);
                 if (existingElementsForType != null)
                 {
                     // Only items not yet present are passed on, because Add* throws on a repeated

@@ -285,8 +285,8 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
 
             List<Node> selectedNodes = new List<Node>();
             selectedNodes.AddRange(nodes.Where(n => n.Type == NodeType.StorageTank));
-            selectedNodes.AddRange(branchesLinks.Select(b => b.UpstreamNode));
-            selectedNodes.AddRange(branchesLinks.Select(b => b.DownstreamNode));
+            selectedNodes.AddRange(branchesLinks.SelectNonNull(b => b.UpstreamNode));
+            selectedNodes.AddRange(branchesLinks.SelectNonNull(b => b.DownstreamNode));
             selectedNodes.AddRange(modelSourcesNodes);
 
             List<Link> selectedLinks = new List<Link>();

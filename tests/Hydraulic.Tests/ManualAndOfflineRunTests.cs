@@ -74,6 +74,9 @@ public class ManualAndOfflineRunTests
         // Branch volume at 10:00: L1 1.333 m wide x 0.25 m x 150 m, L2 1.333 m x (0.25 + 1.0) / 2 x 200 m (level 100.5 at N3).
         var volume = host.Runtime.Store.GetEntity<ScalarTimeSeries>(Guid.Parse("00000000-0000-0000-0000-000000000021"));
         Assert.Equal(50 + 166.6667, volume.GetDataSamples(Day.AddHours(10), Day.AddHours(10), false).Single().Value, 3);
+        // Run now, for a past time of forecast: what comes after that time is saved as forecast only.
+        var flow = host.Runtime.Store.GetEntity<KeyValueTableTimeSeries>(Guid.Parse("00000000-0000-0000-0000-000000000012"));
+        Assert.Equal(Day.AddHours(10), flow.GetDataSamples(Day, Day.AddDays(1), false).Max(s => s.Time));
     }
 
     [Fact]

@@ -196,6 +196,7 @@ public class ScheduledRunTests
             Constraint("{\"id\":\"4\"}", T0.AddDays(-1), T0.AddDays(1)), // override forecast: from the time of forecast
             Constraint("{\"id\":\"4\"}", start, T0), // ends at the time of forecast: nothing to override
             Constraint("{\"id\":\"3\"}", T0.AddMinutes(-30), T0.AddMinutes(30)), // no such option: kept as it is
+            Constraint("{\"id\":\"3\"}", start.AddHours(-2), start.AddHours(-1)), // ended before the run: dropped
         };
 
         Assert.Equal(new[]
@@ -212,8 +213,7 @@ public class ScheduledRunTests
         var structure = new HydraulicModelStructure();
         Node n1 = new() { Id = "N1" }, n2 = new() { Id = "N2" };
         structure.SetModel(new[] { n1, n2 }, new[] { new Link { Id = "L1", UpstreamNode = n1, UpstreamNodeId = "N1", DownstreamNode = n2, DownstreamNodeId = "N2" } }, Array.Empty<Catchment>());
-        var model = new EngineHydraulicModel();
-        model.ImportModel(structure);
+        var model = new EngineHydraulicModel { SerializedModelStructure = structure.Serialize() }; // as loaded from storage
         var gate = new RectangularGate { Mnemonic = "GATE", ZeroPercentOpenPosition = 100.2 };
         var meter = new LevelMeter { Mnemonic = "LVL" };
         var context = new EquipmentConstraintControlRuleConversionContext(new FendaVia.Em2s.Execution.EntityStore(new FendaVia.Em2s.EntityBase[] { model, gate, meter }), model, T0, T0.AddHours(-1), T0.AddHours(1));
@@ -259,6 +259,50 @@ public class ScheduledRunTests
 
         Assert.Equal(new[] { (T0, 3d, false), (T0.AddMinutes(5), 4, false), (T0.AddMinutes(10), 8, false), (T0.AddMinutes(15), 0, true) },
             values.Select(v => (v.Time, v.Value, v.IsMissing)));
+    }
+
+    [Fact]
+    public void TableStoredRainGoesToTheAreasEachConfigurationMaps()
+    {
+        var zone = new ModellingCatchmentCollection { Id = Guid.NewGuid(), Name = "Zone", SavedAsTableTimeseries = true };
+        FendaVia.Influx.RainArea a = new() { Id = Guid.NewGuid(), Name = "Area A", Parent = zone }, b = new() { Id = Guid.NewGuid(), Name = "Area B", Parent = zone };
+        var rain = new KeyValueTableTimeSeries { Id = Guid.NewGuid(), Name = "Zone rain" };
+        var row = new TableField();
+        row.AddRow(a.Id.ToString(), 1);
+        row.AddRow(b.Id.ToString(), 2);
+        rain.AddObservedSample(T0, row);
+        zone.AttachedEntities["Raw Rain"] = rain;
+        var converter = new HydraulicModelRainBoundariesConditionsConverter(new FendaVia.Em2s.Execution.EntityStore(new EntityBase[] { zone, a, b, rain }));
+        RainBoundaryConfiguration Configuration(string area, string catchment) => new()
+        {
+            Areas = { new RainBoundaryConfigurationArea { Area = zone } },
+            Mapping = { new RainBoundaryConfigurationAreaMapping { EntityAreaName = area, CatchmentId = catchment } }
+        };
+
+        // One converter serves every rain configuration of a run, each with a mapping of its own.
+        var inputs = new[] { Configuration("Area A", "C1"), Configuration("Area B", "C2") }
+            .SelectMany(c => converter.Convert(new ConvertRainBoundaryContext(c, T0, T0.AddMinutes(5), TimeSpan.FromMinutes(5))))
+            .Select(i => (i.ModelElementId, i.GetRainValues<double>(T0, T0, TimeSpan.FromMinutes(5)).First().Value));
+
+        Assert.Equal(new[] { ("C1", 1d), ("C2", 2d) }, inputs);
+    }
+
+    [Fact]
+    public void AReadQueryKeepsEachPollutantApartAndSkipsMissingLinkEnds()
+    {
+        var query = new HydraulicReadResultQuery(T0, T0.AddHours(1), T0, Path.GetTempPath(), new EngineHydraulicModel());
+        Node node = new() { Id = "N" };
+        foreach (var pollutant in new[] { "P1", "P2" })
+        {
+            var element = new HydraulicReadResultElement(HydraulicModelResultType.Pollutant, pollutant);
+            element.AddNodes(new[] { node });
+            query.AddReadResultsToElement(element);
+        }
+
+        var volume = new HydraulicReadResultQueryBuilder().BuildVolumeQueryElement(Array.Empty<Node>(), new[] { new Link { Id = "L", DownstreamNode = node } }, Array.Empty<Link>(), Array.Empty<Node>());
+
+        Assert.Equal(new[] { "P1", "P2" }, query.Elements.Select(e => e.PollutantName));
+        Assert.Same(node, volume.Nodes.Single()); // a branch link without upstream node
     }
 
     /// <summary>A run service whose results give 1 then 2 to every queried element, and keeps the query.</summary>
