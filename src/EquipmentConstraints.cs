@@ -16,8 +16,8 @@ namespace FendaVia.Influx.Model.Hydraulic
     public class EquipmentConstraints : HydraulicModelElement
     {
         /// <summary>
-        /// Protected, so only subclasses can create it; deserialization skips this constructor and
-        /// can leave both collections null.
+        /// Protected, so only subclasses can create it; deserialization skips this constructor, and
+        /// a collection it leaves null reads as a new empty one.
         /// </summary>
         protected EquipmentConstraints()
         {
@@ -28,12 +28,12 @@ namespace FendaVia.Influx.Model.Hydraulic
         [LocalizableDisplayName(typeof(HydraulicResourcesUI), "EquipmentConstraintHydraulicSingleElementMapping")]
         [DataMember]
         [ConfigurationPersistable]
-        public System.Collections.ObjectModel.Collection<EquipmentConstraintHydraulicSingleElementRuleMapping> EquipmentConstraintHydraulicSingleElementRulesMapping { get; set; }
+        public System.Collections.ObjectModel.Collection<EquipmentConstraintHydraulicSingleElementRuleMapping> EquipmentConstraintHydraulicSingleElementRulesMapping { get => field ??= new(); set; }
 
         [LocalizableDisplayName(typeof(HydraulicResourcesUI), "EquipmentConstraintPumpGroupControlRuleMapping")]
         [DataMember]
         [ConfigurationPersistable]
-        public System.Collections.ObjectModel.Collection<EquipmentConstraintPumpGroupControlRuleMapping> EquipmentConstraintPumpGroupControlRulesMapping { get; set; }
+        public System.Collections.ObjectModel.Collection<EquipmentConstraintPumpGroupControlRuleMapping> EquipmentConstraintPumpGroupControlRulesMapping { get => field ??= new(); set; }
 
         /// <summary>
         /// Reports four kinds of duplicates, each as one error listing all quoted keys, e.g. "P1",

@@ -70,7 +70,7 @@ namespace FendaVia.Influx.Model.Hydraulic
 					context.AddError(HydraulicResourcesUI.CatchmentAndTimesSeriesAreConfiguratedInSameTime, this.GetInfluxFullName());
 				}
 
-				foreach (var catchment in this.Catchments)
+				foreach (var catchment in this.Catchments.SelectNonNull())
 				{
 					// Only single catchments and catchment collections are accepted; other entity
 					// types are reported by name but ignored when catchments are gathered.

@@ -47,6 +47,8 @@ public class HydraulicModelController : ControllerBase
         // The model is read from the store by id and its structure is deserialized on every call,
         // so each request pays the full deserialization cost.
         HydraulicModel hydraulicModel = entityStore.GetEntity<HydraulicModel>(modelId);
+        // Rejects an unknown model id, as the longitudinal profile route does for a branch.
+        ValidationHelper.IsNotNull(hydraulicModel);
         HydraulicModelStructure hydraulicModelStructure = HydraulicModelStructure.Deserialize(hydraulicModel.SerializedModelStructure);
 
         // Links missing either end node are dropped because a line needs two points; each

@@ -80,23 +80,24 @@ namespace FendaVia.Influx.Model.Hydraulic
                 var linksToValidate = inspectContext.LinksToValidate.SelectNonNull().Distinct().ToList();
                 var catchmentsToValidate = inspectContext.CatchmentsToValidate.SelectNonNull().Distinct().ToList();
 
-                var modelStructure = GetModel().ModelStructure;
+                // Without a hydraulic model or its structure, every identifier is reported.
+                var modelStructure = GetModel()?.ModelStructure;
 
                 foreach (var nodeId in nodesToValidate)
                 {
-                    if (!modelStructure.ContainsNode(nodeId))
+                    if (modelStructure?.ContainsNode(nodeId) != true)
                         context.AddError(string.Format(HydraulicResourcesUI.InvalidNode, nodeId));
                 }
 
                 foreach (var linkId in linksToValidate)
                 {
-                    if (!modelStructure.ContainsLink(linkId))
+                    if (modelStructure?.ContainsLink(linkId) != true)
                         context.AddError(string.Format(HydraulicResourcesUI.InvalidLink, linkId));
                 }
 
                 foreach (var catchmentId in catchmentsToValidate)
                 {
-                    if (!modelStructure.ContainsCatchment(catchmentId))
+                    if (modelStructure?.ContainsCatchment(catchmentId) != true)
                         context.AddError(string.Format(HydraulicResourcesUI.InvalidCatchment, catchmentId));
                 }
             }

@@ -75,11 +75,11 @@ namespace FendaVia.Influx.Model.Hydraulic
                 typeof(RectangularGate)
             };
             
-            // A null Equipment fails the type test. Equipment.Name on the next line then throws.
+            // A null Equipment fails the type test and is named by an empty name.
             if (!allowedEquipmentTypes.Any(type => type.IsInstanceOfType(Equipment)))
             {
                 context.AddError(new ObjectValidationError(ObjectValidationErrorType.NotSupported, 
-                    string.Format(HydraulicResourcesUI.WrongBranchAttachedEquipmentType, Equipment.Name, string.Join(",", allowedEquipmentTypes.Select(x => x.Name)))));
+                    string.Format(HydraulicResourcesUI.WrongBranchAttachedEquipmentType, Equipment?.Name, string.Join(",", allowedEquipmentTypes.Select(x => x.Name)))));
             }
         }
     }

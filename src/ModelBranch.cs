@@ -167,7 +167,7 @@ namespace FendaVia.Influx.Model.Hydraulic
 
 			// Identifiers are passed as written, blanks included, so the structure check sees
 			// exactly what is configured.
-			context.AddLinksIdentifiersToValidate(LinksConfiguration.ToArray());
+			context.AddLinksIdentifiersToValidate(LinksConfiguration?.ToArray());
 			context.AddAnnotationsToValidate(Annotations.ToArray());
 		}
 
@@ -177,7 +177,7 @@ namespace FendaVia.Influx.Model.Hydraulic
 
 			context.CheckEntityReferenceIsNotNull(this, VolumeTimeSeriesReference, FlowTimeSeriesReference, SpeedTimeSeriesReference, LevelTimeSeriesReference);
 
-			// An empty list is an error, while a null list is skipped by this check.
+			// An empty list is an error, while a null list is skipped by this check and the next.
 			if (LinksConfiguration?.Count == 0) context.AddError(new ObjectValidationError(ObjectValidationErrorType.Error, HydraulicResourcesUI.BranchLinksListIsEmpty));
 
 			// Zero is read as the unset default and only warns; a negative value is left to the
@@ -189,7 +189,7 @@ namespace FendaVia.Influx.Model.Hydraulic
 
 			// Grouping is by exact string, so identifiers differing only in case or spacing are
 			// not reported as duplicates.
-			var duplicates = LinksConfiguration.GroupBy(l => l).Where(g => g.Count() > 1).Select(x => x.Key);
+			var duplicates = (LinksConfiguration ?? new Collection<string>()).GroupBy(l => l).Where(g => g.Count() > 1).Select(x => x.Key);
 
 			if (duplicates.Any())
 			{
@@ -201,8 +201,9 @@ namespace FendaVia.Influx.Model.Hydraulic
 		{
 			base.OnValidate(context);
 
-			// Check if equipment is duplicated and generate error
-			var dupplicatedEquipements = Equipments.GroupBy(equipment => equipment.Equipment).Where(group => group.Count() > 1).Select(group => group.Key);
+			// Check if equipment is duplicated and generate error. Entries without equipment are
+			// reported by their own validation.
+			var dupplicatedEquipements = Equipments.Where(equipment => equipment.Equipment != null).GroupBy(equipment => equipment.Equipment).Where(group => group.Count() > 1).Select(group => group.Key);
 
 			if (dupplicatedEquipements.Any())
 			{
