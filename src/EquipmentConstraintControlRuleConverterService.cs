@@ -27,12 +27,12 @@ namespace FendaVia.Influx.Model.Hydraulic
                 // A null mapping is silently skipped, so a constraint with no mapping produces no
                 // rule; any other unhandled mapping type throws.
                 var equipmentConstraintHydraulicModelEntityMapping = context.GetMatchingMapping(equipmentConstraint);
-                if (equipmentConstraintHydraulicModelEntityMapping is IEquipmentConstraintHydraulicSingleElementMapping summaryEquipmentConstraintHydraulicModelEntityMapping)
+                if (equipmentConstraintHydraulicModelEntityMapping is IEquipmentConstraintHydraulicSingleElementMapping singleElementMapping)
                 {
-                    if (string.IsNullOrEmpty(summaryEquipmentConstraintHydraulicModelEntityMapping.ModelEntityIdentifier))
+                    if (string.IsNullOrEmpty(singleElementMapping.ModelEntityIdentifier))
                         throw new NotSupportedException(
                             $"Model entity identifier is not defined '{equipmentConstraintHydraulicModelEntityMapping}' for constraint {equipmentConstraint.Name}");
-                    controlRuleList.Add(CreateSingleElementMappingControlRule(summaryEquipmentConstraintHydraulicModelEntityMapping.ModelEntityIdentifier, context,
+                    controlRuleList.Add(CreateSingleElementMappingControlRule(singleElementMapping.ModelEntityIdentifier, context,
                         equipmentConstraint));
                 }
                 else if (equipmentConstraintHydraulicModelEntityMapping is EquipmentConstraintPumpGroupControlRuleMapping pumpGroup)

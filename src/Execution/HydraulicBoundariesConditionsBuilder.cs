@@ -16,7 +16,7 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
         /// <summary>
         /// Resolved once in the constructor and shared by the flow and level builds.
         /// </summary>
-        private readonly IHydraulicModelBoundariesConditionsConverter boudariesConditionsConverter;
+        private readonly IHydraulicModelBoundariesConditionsConverter boundariesConditionsConverter;
         private readonly HydraulicModelRunStartInfo startInfo;
 
         public HydraulicBoundariesConditionsBuilder(RunConfiguration runConfiguration, IInfluxTaskExecutionContext context, HydraulicModelRunStartInfo startInfo, IHydraulicModelRunService hydraulicModelRunService)
@@ -30,7 +30,7 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
             this.context = context;
             this.startInfo = startInfo;
             this.hydraulicModelRunService = hydraulicModelRunService;
-            boudariesConditionsConverter = context.ServiceProvider.GetService<IHydraulicModelBoundariesConditionsConverter>();
+            boundariesConditionsConverter = context.ServiceProvider.GetService<IHydraulicModelBoundariesConditionsConverter>();
         }
 
         /// <summary>
@@ -44,14 +44,14 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
             var flowBoundaryConfigurations = this.runConfiguration.FlowBoundaryConfigurations;
             foreach (var flowBoundaryConfig in flowBoundaryConfigurations)
             {
-                inputs.AddRange(boudariesConditionsConverter.ConvertFlowCatchmentsToBoundariesInputs(new ConvertFlowBoundaryContext(flowBoundaryConfig, startInfo.StartTime, startInfo.EndTime, startInfo.InputTimeStep)));
+                inputs.AddRange(boundariesConditionsConverter.ConvertFlowCatchmentsToBoundariesInputs(new ConvertFlowBoundaryContext(flowBoundaryConfig, startInfo.StartTime, startInfo.EndTime, startInfo.InputTimeStep)));
             }
 
             // A flow configuration without a conditional series gets no time series inputs,
             // although AreTimeSeriesApplicables would accept null.
             foreach (var flowBoundaryConfig in flowBoundaryConfigurations.Where(x => x.FlowBoundaryConditionalTimeSeries != null && AreTimeSeriesApplicables(x.FlowBoundaryConditionalTimeSeries.ConditionalTimeSeries)))
             {
-                inputs.AddRange(boudariesConditionsConverter.ConvertFlowTimeSeriesToBoundariesInputs(new ConvertFlowBoundaryContext(flowBoundaryConfig, startInfo.StartTime, startInfo.EndTime, startInfo.InputTimeStep)));
+                inputs.AddRange(boundariesConditionsConverter.ConvertFlowTimeSeriesToBoundariesInputs(new ConvertFlowBoundaryContext(flowBoundaryConfig, startInfo.StartTime, startInfo.EndTime, startInfo.InputTimeStep)));
             }
 
             return inputs;
@@ -65,7 +65,7 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
             // conditional series is still converted.
             foreach (var levelBoundaryConfig in this.runConfiguration.LevelBoundaryConfigurations.Where(x => AreTimeSeriesApplicables(x.LevelBoundaryConditionalTimeSeries?.ConditionalTimeSeries)))
             {
-                inputs.AddRange(boudariesConditionsConverter.ConvertLevelBoundaries(new ConvertLevelBoundaryContext(levelBoundaryConfig, startInfo.StartTime, startInfo.EndTime, startInfo.InputTimeStep)));
+                inputs.AddRange(boundariesConditionsConverter.ConvertLevelBoundaries(new ConvertLevelBoundaryContext(levelBoundaryConfig, startInfo.StartTime, startInfo.EndTime, startInfo.InputTimeStep)));
             }
 
             // Model-specific level inputs from the run service are always added after the

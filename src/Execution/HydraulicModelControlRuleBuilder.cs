@@ -55,10 +55,10 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
             //EquipmentConstraints:
             var equipmentsConstraints = runConfiguration.EquipmentsConstraints;
             var equipmentConstraintHydraulicSingleElementRuleMappings = equipmentsConstraints.SelectMany(c => c.EquipmentConstraintHydraulicSingleElementRulesMapping).ToArray();
-            var pumpGroupControlRuleSingleElementRuleMappings = equipmentsConstraints.SelectMany(c => c.EquipmentConstraintPumpGroupControlRulesMapping).ToArray();
+            var pumpGroupControlRuleMappings = equipmentsConstraints.SelectMany(c => c.EquipmentConstraintPumpGroupControlRulesMapping).ToArray();
             // With no mappings, constraints could not be tied to model elements, so the constraint
             // store is not queried at all.
-            if (equipmentConstraintHydraulicSingleElementRuleMappings.Length == 0 && pumpGroupControlRuleSingleElementRuleMappings.Length == 0)
+            if (equipmentConstraintHydraulicSingleElementRuleMappings.Length == 0 && pumpGroupControlRuleMappings.Length == 0)
             {
                 return controlRuleMergeService.Merge(controlRules);
             }
@@ -76,16 +76,16 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
                 return controlRuleMergeService.Merge(controlRules);
             }
 
-            var context2 =
+            var conversionContext =
                 new EquipmentConstraintControlRuleConversionContext(context.EntityStore, runConfiguration.Model, startInfo.TimeOfForecast,
                     startInfo.StartTime, startInfo.EndTime);
 
             // Both mapping kinds go into the same list on the conversion context.
-            context2.EquipmentConstraintHydraulicModelMapping.AddRange(equipmentConstraintHydraulicSingleElementRuleMappings);
-            context2.EquipmentConstraintHydraulicModelMapping
-                .AddRange(pumpGroupControlRuleSingleElementRuleMappings);
-            context2.EquipmentConstraints.AddRange(equipmentConstraints);
-            controlRules.AddRange(equipmentConstraintControlRuleConverterService.ConvertEquipmentConstraintToControlRule(context2));
+            conversionContext.EquipmentConstraintHydraulicModelMapping.AddRange(equipmentConstraintHydraulicSingleElementRuleMappings);
+            conversionContext.EquipmentConstraintHydraulicModelMapping
+                .AddRange(pumpGroupControlRuleMappings);
+            conversionContext.EquipmentConstraints.AddRange(equipmentConstraints);
+            controlRules.AddRange(equipmentConstraintControlRuleConverterService.ConvertEquipmentConstraintToControlRule(conversionContext));
 
             // Merging happens on every return path, so callers always receive merged rules even
             // when there are no constraints.

@@ -123,9 +123,9 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
                     // init and setup contexts take it for hotstart.
                     var previousRun = hotstartService.GetPreviousRun(context, startInfo, runConfiguration);
                     var initContext = PrepareInitContext(context, startInfo, initProgress, previousRun);
-                    // The cast goes through object because the service returns a more general
-                    // execution type. Any other execution type fails here, before setup starts.
-                    execution = (HydraulicModelExecution<HydraulicModel>)(object)service.Initialize(initContext);
+                    // The service returns a more general execution type. Any other execution type
+                    // fails here, before setup starts.
+                    execution = (HydraulicModelExecution<HydraulicModel>)service.Initialize(initContext);
                     // The run directory exists only after initialization. Later contexts read it
                     // from startInfo, so this assignment must come before setup and run.
                     startInfo.RunDirectory = execution.RunDirectory;
@@ -248,7 +248,7 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
 
             var runService = GetRunService();
             var boundaryBuilder = new HydraulicBoundariesConditionsBuilder(runConfiguration, context, startInfo, runService);
-            var raisingBuilder = new HydraulicRainBoundariesBuilder(runConfiguration, context, startInfo);
+            var rainBoundariesBuilder = new HydraulicRainBoundariesBuilder(runConfiguration, context, startInfo);
             var controlRuleBuilder = context.ServiceProvider.GetService<IHydraulicModelControlRuleBuilder>();
 
             return new HydraulicModelSetUpContext
@@ -260,7 +260,7 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
                 Progress = progress,
                 CancellationToken = context.CancellationToken,
                 ControlRules = controlRuleBuilder.BuildControlRules(context, startInfo, runConfiguration),
-                RainBoundaries = raisingBuilder.BuildRainBoundariesConditions(),
+                RainBoundaries = rainBoundariesBuilder.BuildRainBoundariesConditions(),
                 FlowBoundaries = boundaryBuilder.BuildFlowBoundariesConditions(),
                 LevelBoundaries = boundaryBuilder.BuildLevelBoundariesConditions()
             };

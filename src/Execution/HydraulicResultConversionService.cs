@@ -333,18 +333,17 @@ public class HydraulicResultConversionService : IHydraulicResultConversionServic
         ValidationHelper.IsNotNull(results);
         ValidationHelper.AllItemsAreNotNull(results);
 
-        // Volume results are per link, so the ids here are link ids. The dictionary holds volumes
-        // despite its name.
+        // Volume results are per link, so the ids here are link ids.
         var expectedIds = GetLinksElementsIds(links, HydraulicModelResultType.Volume);
-        var nodesWaterLevels = results.Where(r => r.Type == HydraulicModelResultType.Volume && expectedIds.Contains(r.ExternalId))
+        var linksVolumes = results.Where(r => r.Type == HydraulicModelResultType.Volume && expectedIds.Contains(r.ExternalId))
             .ToDictionary(k => k.ExternalId, v => v.Values);
 
-        if (nodesWaterLevels.Count == 0)
+        if (linksVolumes.Count == 0)
         {
             return null;
         }
 
-        var timeSteps = nodesWaterLevels.First()
+        var timeSteps = linksVolumes.First()
             .Value.Select(v => v.Time)
             .ToList();
 
@@ -354,7 +353,7 @@ public class HydraulicResultConversionService : IHydraulicResultConversionServic
         {
             // A link with zero or negative capacity, or without a volume result, is left out of
             // every table.
-            if (link.Volume <= 0 || !nodesWaterLevels.TryGetValue(link.Id, out var waterLevels))
+            if (link.Volume <= 0 || !linksVolumes.TryGetValue(link.Id, out var volumes))
             {
                 continue;
             }
@@ -364,16 +363,16 @@ public class HydraulicResultConversionService : IHydraulicResultConversionServic
                 var timeStep = timeSteps[i];
 
                 // Values are matched to the reference time steps by index. A mismatch throws.
-                if (waterLevels[i].Time != timeStep)
+                if (volumes[i].Time != timeStep)
                 {
                     throw new InvalidOperationException("Element " + link.Id + " results time steps are missing or invalid.");
                 }
 
                 // The ratio is simulated volume over link capacity. For example, 3 over 4 gives
                 // 0.75, and the value is not clamped to 1.
-                var levelPercentage = waterLevels[i].Value / link.Volume;
+                var volumePercentage = volumes[i].Value / link.Volume;
 
-                tableFieldByTimeSteps[timeStep].AddRow(link.Id, levelPercentage);
+                tableFieldByTimeSteps[timeStep].AddRow(link.Id, volumePercentage);
             }
         }
 
