@@ -53,11 +53,9 @@ public class HydraulicModelController : ControllerBase
 
         // Links missing either end node are dropped because a line needs two points; each
         // remaining link becomes a two-point segment from upstream to downstream location.
-        GeoJsonGeometry modelGeoJson = new GeoJsonMultiLineString(hydraulicModelStructure.GetAllLinks()
+        return new GeoJsonMultiLineString(hydraulicModelStructure.GetAllLinks()
             .Where(l => l.UpstreamNode != null && l.DownstreamNode != null)
             .Select(n => new LineGeometry(new[] {n.UpstreamNode.Location, n.DownstreamNode.Location})).ToList());
-
-        return modelGeoJson;
     }
 
     /// <summary>
@@ -87,6 +85,6 @@ public class HydraulicModelController : ControllerBase
         // receives a null branch.
         ValidationHelper.IsNotNull(branch);
         
-        return this.longitudinalProfileService.GetProfileData((ModelBranch)branch, startTime, endTime);
+        return this.longitudinalProfileService.GetProfileData(branch, startTime, endTime);
     }
 }

@@ -119,9 +119,9 @@ namespace FendaVia.Influx.Model.Hydraulic.Controllers
         /// Other values are matched case-insensitively against Mnemonic. Null is returned when
         /// nothing matches.
         /// </summary>
-        private HydraulicModelMapViewConfiguration GetHydraulicModelMapViewConfiguration(string model)
+        private HydraulicModelMapViewConfiguration GetHydraulicModelMapViewConfiguration(string view)
         {
-            if (Guid.TryParse(model, out Guid id))
+            if (Guid.TryParse(view, out Guid id))
             {
                 return entityStore.Entities.OfType<HydraulicModelMapViewConfiguration>().FirstOrDefault(e => e.Id == id);
             }
@@ -129,7 +129,7 @@ namespace FendaVia.Influx.Model.Hydraulic.Controllers
             {
                 return entityStore.Entities
                                   .OfType<HydraulicModelMapViewConfiguration>()
-                                  .FirstOrDefault(e => e.Mnemonic.Equals(model, StringComparison.OrdinalIgnoreCase));
+                                  .FirstOrDefault(e => e.Mnemonic.Equals(view, StringComparison.OrdinalIgnoreCase));
             }
         }
     }

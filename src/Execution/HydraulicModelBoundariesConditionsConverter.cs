@@ -82,9 +82,9 @@ public class HydraulicModelBoundariesConditionsConverter : IHydraulicModelBounda
         foreach (HydraulicModelConfigurationTimeSeries timeSeries in timeSeriesCollection.SelectNonNull())
         {
             DataSample<double>[] timeSeriesDataSamples = GetTimeSeriesDataSamples(timeSeries, start, end, timeStep, forceDataSampleAtStartTime);
-            HydraulicModelElementBoundariesInput children = new HydraulicModelElementBoundariesInput(timeSeries.NodeId, conditionId, timeSeriesDataSamples);
+            HydraulicModelElementBoundariesInput boundariesInput = new HydraulicModelElementBoundariesInput(timeSeries.NodeId, conditionId, timeSeriesDataSamples);
 
-            convertedBoundaryConditions.Add(children);
+            convertedBoundaryConditions.Add(boundariesInput);
         }
         return convertedBoundaryConditions;
     }

@@ -83,8 +83,7 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
             content.AppendLine("--------- Execution properties ---------");
             content.AppendLine($"Execution machine: {ExecutionMachine}");
             content.AppendLine($"Job identifier: {JobIdentifier}");
-            var text = content.ToString();
-            File.WriteAllText(Path.Combine(RunDirectory, RunInformationFile), text);
+            File.WriteAllText(Path.Combine(RunDirectory, RunInformationFile), content.ToString());
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
 
                 // WhenAll waits for every save to finish before the dispatcher is disposed. If any
                 // save fails, its exception surfaces here.
-                await Task.WhenAll( persistence ).ConfigureAwait( false );;
+                await Task.WhenAll( persistence ).ConfigureAwait( false );
             }
             finally
             {
@@ -143,7 +143,7 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
             dispatcher.AppendObservedCompute(
                 from : timeSeriesDataSamplesArray.SelectMany( ts => ts.DataSamples ).Min( ds => ds.Time ),
                 to : timeSeriesDataSamplesArray.SelectMany( ts => ts.DataSamples ).Max( ds => ds.Time ),
-                timeSeriesDataSamplesArray.Select( ts => ts.TimeSeries as ITimeSeriesBase ) );
+                timeSeriesDataSamplesArray.Select( ts => ts.TimeSeries ) );
             
             // Cancellation is checked only after the save and dispatch have run, so a cancelled
             // call may still have stored data and queued computes.
@@ -182,7 +182,7 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
                     from : forecastTimeSeriesDataSamplesArray.SelectMany( ts => ts.Forecast.DataSamples ).Min( ds => ds.Time ),
                     to : forecastTimeSeriesDataSamplesArray.SelectMany( ts => ts.Forecast.DataSamples ).Max( ds => ds.Time ),
                     forecastTime,
-                    forecastTimeSeriesDataSamplesArray.Select( ts => ts.TimeSeries as ITimeSeriesBase ) );
+                    forecastTimeSeriesDataSamplesArray.Select( ts => ts.TimeSeries ) );
             
             
             // As in the observed save, cancellation is checked only after the data is stored and
