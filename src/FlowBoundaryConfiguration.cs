@@ -113,25 +113,25 @@ namespace FendaVia.Influx.Model.Hydraulic
 		/// </summary>
 		private IReadOnlyList<Entities.Catchment> GetAllCatchments(ReadOnlyCollection<EntityBase> entityStore, bool distinct)
 		{
-			List<Entities.Catchment> concat = new List<Entities.Catchment>();
+			List<Entities.Catchment> catchments = new List<Entities.Catchment>();
 			foreach (var entity in this.Catchments.SelectNonNull())
 			{
 				if (entity is CatchmentCollection catchmentCollection)
 				{
-					concat.AddRange(entityStore.Where(e => e.Parent == catchmentCollection).OfType<Entities.Catchment>());
+					catchments.AddRange(entityStore.Where(e => e.Parent == catchmentCollection).OfType<Entities.Catchment>());
 				}
 				else if (entity is Entities.Catchment catchment)
 				{
-					concat.Add(catchment);
+					catchments.Add(catchment);
 				}
 			}
 
 			if (!distinct)
 			{
-				return concat;
+				return catchments;
 			}
 
-			return concat.Distinct().ToList();
+			return catchments.Distinct().ToList();
 		}
 	}
 }

@@ -30,7 +30,7 @@ namespace FendaVia.Influx.Model.Hydraulic
 
             ConfigureDryWeatherInflowConfigurations(metadataService);
 
-            ConfigurationMapDisplay(metadataService);
+            ConfigureMapDisplay(metadataService);
         }
 
         private static void ConfigureModel(IFormMetadataService metadataService)
@@ -228,7 +228,7 @@ namespace FendaVia.Influx.Model.Hydraulic
                 .UseTableModeInArray(false, false);
         }
 
-        private static void ConfigurationMapDisplay(IFormMetadataService metadataService)
+        private static void ConfigureMapDisplay(IFormMetadataService metadataService)
         {
             // MaximumQueryInterval is shown before the per-series display settings.
             metadataService.ForType<HydraulicModelMapViewConfiguration>()

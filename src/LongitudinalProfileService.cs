@@ -234,14 +234,14 @@ public class LongitudinalProfileService : ILongitudinalProfileService
 					dataSampleDic.Add(rectangularGate.Id, equipmentDataSamples);
 				}
 
-				var levelDataSample = equipmentDataSamples.LastOrDefault(x => x.Time <= timeStep);
+				var positionDataSample = equipmentDataSamples.LastOrDefault(x => x.Time <= timeStep);
 				// A time step with no usable sample for a gate leaves that gate out of that step's
 				// array, so arrays may differ in length between steps.
-				if (levelDataSample == null || !levelDataSample.IsValidAndNotMissing()) continue;
+				if (positionDataSample == null || !positionDataSample.IsValidAndNotMissing()) continue;
 				var maxHeight = rectangularGate.LowInvert + rectangularGate.OrificeHeight;
 				// Gate position is a fraction of the orifice height measured up from the low
 				// invert, e.g. 0.25 with a 2 m orifice and a 10 m invert gives 10.5.
-				var y = levelDataSample.Value * rectangularGate.OrificeHeight + rectangularGate.LowInvert;
+				var y = positionDataSample.Value * rectangularGate.OrificeHeight + rectangularGate.LowInvert;
 				var gateType = rectangularGate.OpeningDirection == OpeningDirectionEnum.Up ? GateTypeEnum.Overflow : GateTypeEnum.Orifice;
 				var xAxis = ComputeOffset(equipment, node);
 				var gatePoint = new LongitudinalProfileGatePoint()

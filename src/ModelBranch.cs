@@ -203,11 +203,11 @@ namespace FendaVia.Influx.Model.Hydraulic
 
 			// Check if equipment is duplicated and generate error. Entries without equipment are
 			// reported by their own validation.
-			var dupplicatedEquipements = Equipments.Where(equipment => equipment.Equipment != null).GroupBy(equipment => equipment.Equipment).Where(group => group.Count() > 1).Select(group => group.Key);
+			var duplicatedEquipments = Equipments.Where(equipment => equipment.Equipment != null).GroupBy(equipment => equipment.Equipment).Where(group => group.Count() > 1).Select(group => group.Key);
 
-			if (dupplicatedEquipements.Any())
+			if (duplicatedEquipments.Any())
 			{
-				foreach (var equ in dupplicatedEquipements)
+				foreach (var equ in duplicatedEquipments)
 				{
 					context.AddError(new ObjectValidationError(ObjectValidationErrorType.Error, String.Format(HydraulicResourcesUI.BranchEquipmentDuplicationError, equ.Name)));
 				}

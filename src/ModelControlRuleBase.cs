@@ -248,10 +248,10 @@ public abstract class ModelControlRuleBase : HydraulicModelElement
         }
     }
 
-    private bool IsSupportedForcingRuleType(ModelForcingRuleBase hindcastForcingRule)
+    private bool IsSupportedForcingRuleType(ModelForcingRuleBase forcingRule)
     {
         // Exact type match: a subclass of a supported forcing rule type is rejected.
-        return this.GetSupportedForcingRulesTypes().Any(t => t == hindcastForcingRule.GetType());
+        return this.GetSupportedForcingRulesTypes().Any(t => t == forcingRule.GetType());
     }
 
     private IEnumerable<ControlRuleBase> ConvertSamplesToRtcInputs(
@@ -274,11 +274,11 @@ public abstract class ModelControlRuleBase : HydraulicModelElement
         if (rtcInputRulesDataSamples.Count > 0)
         {
             var referSample = rtcInputRulesDataSamples[0];
-            foreach (var sampleKey in rtcInputRulesDataSamples.Skip(1))
+            foreach (var sample in rtcInputRulesDataSamples.Skip(1))
             {
-                var rtcRule = forcingRuleInput.Build(controlRule.Id, referSample.Time, sampleKey.Time, referSample.Value, ruleType);
+                var rtcRule = forcingRuleInput.Build(controlRule.Id, referSample.Time, sample.Time, referSample.Value, ruleType);
                 rtcRule.InfluxEntityRuleName = Name;
-                referSample = sampleKey;
+                referSample = sample;
                 rtcRules.Add(rtcRule);
             }
 
@@ -314,17 +314,17 @@ public abstract class ModelControlRuleBase : HydraulicModelElement
         // set start of current sample time as start of the simulation
         var currentSample = samples[0].Time == startTime ? samples[0] : samples[0].DuplicateWithTime(startTime);
 
-        foreach (var sampleKey in samples.Skip(1))
+        foreach (var sample in samples.Skip(1))
         {
             // Runs of equal values collapse into their first sample. For example, values 1, 1, 2,
             // 2, 1 become 1, 2, 1.
-            if (currentSample.Value != sampleKey.Value)
+            if (currentSample.Value != sample.Value)
             {
                 // Current sample has a different value than the one of the next time,
                 // is necessary to add the current sample to the list and set a new sample of this new value to be compared with next time sample.
                 reducedSamples.Add(currentSample);
                 // The new run starts at this sample's own time.
-                currentSample = sampleKey;
+                currentSample = sample;
             }
         }
 

@@ -99,33 +99,33 @@ namespace FendaVia.Influx.Model.Hydraulic
 
             // The four comparisons below only touch Height, Width, Roof and Invert; the opening
             // time series is left as it is.
-            var blockEntity = entity as ModelValve;
+            var model = entity as ModelValve;
 
             // Lifted comparison: null against a value counts as a change, and two nulls count as
             // equal, so clearing an optional dimension is copied too.
-            if (Height != blockEntity.Height)
+            if (Height != model.Height)
             {
-                Height = blockEntity.Height;
+                Height = model.Height;
                 updateState = true;
             }
 
-            if (Width != blockEntity.Width)
+            if (Width != model.Width)
             {
-                Width = blockEntity.Width;
+                Width = model.Width;
                 updateState = true;
             }
 
             // Exact double equality, so any difference in the incoming value, however small, is
             // copied and reported.
-            if (Roof != blockEntity.Roof)
+            if (Roof != model.Roof)
             {
-                Roof = blockEntity.Roof;
+                Roof = model.Roof;
                 updateState = true;
             }
 
-            if (Invert != blockEntity.Invert)
+            if (Invert != model.Invert)
             {
-                Invert = blockEntity.Invert;
+                Invert = model.Invert;
                 updateState = true;
             }
 

@@ -49,11 +49,11 @@ namespace FendaVia.Influx.Model.Hydraulic
         
         public double? GetDouble(string key)
         {
-            var @string = Get(key);
+            var value = Get(key);
 
             // A missing key gives null. A stored value that is not a number makes double.Parse
             // throw.
-            return @string == null ? null : (double?)double.Parse(@string, CultureInfo.InvariantCulture);
+            return value == null ? null : double.Parse(value, CultureInfo.InvariantCulture);
         }
         
         public string Get(string key)

@@ -58,8 +58,8 @@ namespace FendaVia.Influx.Model.Hydraulic
         // from ToString.
         Dictionary<string, object?> objects = JsonSerializer.Deserialize<Dictionary<string, object?>>(fieldValue);
         if (objects.TryGetValue("id", out object? idObject) &&
-              this.mappingPriorities.TryGetValue(idObject?.ToString() ?? string.Empty, out EquipmentConstraintPriority constraint)) {
-          return constraint;
+              this.mappingPriorities.TryGetValue(idObject?.ToString() ?? string.Empty, out EquipmentConstraintPriority priority)) {
+          return priority;
         }
       } catch {
         this.logger.LogWarning("{Value} cannot be parsed", fieldValue);

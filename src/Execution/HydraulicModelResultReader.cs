@@ -312,10 +312,10 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
                 // the conversion service.
                 if (IsModelSerieToAddToResult(model.LevelTimeSeries))
                 {
-                    TimeSeriesTimeValues<TableField> reference = resultConversionService.GetLinksTimeSeriesTimeValues(links, model.LevelTimeSeries, results, HydraulicModelResultType.WaterLevel);
-                    if (reference != null)
+                    TimeSeriesTimeValues<TableField> timeValues = resultConversionService.GetLinksTimeSeriesTimeValues(links, model.LevelTimeSeries, results, HydraulicModelResultType.WaterLevel);
+                    if (timeValues != null)
                     {
-                        result.KeyValueTimeSeriesTimeValues.Add(reference);
+                        result.KeyValueTimeSeriesTimeValues.Add(timeValues);
                     }
                 }
 
@@ -323,10 +323,10 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
                 {
                     // The level percentage series is built from the same links and results as the
                     // absolute level series.
-                    TimeSeriesTimeValues<TableField> reference = resultConversionService.GetLinksLevelPercentageTimeSeriesTimeValues(links, model.LevelPercentageTimeSeries, results);
-                    if (reference != null)
+                    TimeSeriesTimeValues<TableField> timeValues = resultConversionService.GetLinksLevelPercentageTimeSeriesTimeValues(links, model.LevelPercentageTimeSeries, results);
+                    if (timeValues != null)
                     {
-                        result.KeyValueTimeSeriesTimeValues.Add(reference);
+                        result.KeyValueTimeSeriesTimeValues.Add(timeValues);
                     }
                 }
             }
@@ -371,19 +371,19 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
 
                 if (IsModelSerieToAddToResult(model.VolumeTimeSeries))
                 {
-                    TimeSeriesTimeValues<TableField> reference = resultConversionService.GetLinksTimeSeriesTimeValues(links, model.VolumeTimeSeries, results, HydraulicModelResultType.Volume);
-                    if (reference != null)
+                    TimeSeriesTimeValues<TableField> timeValues = resultConversionService.GetLinksTimeSeriesTimeValues(links, model.VolumeTimeSeries, results, HydraulicModelResultType.Volume);
+                    if (timeValues != null)
                     {
-                        result.KeyValueTimeSeriesTimeValues.Add(reference);
+                        result.KeyValueTimeSeriesTimeValues.Add(timeValues);
                     }
                 }
 
                 if (IsModelSerieToAddToResult(model.VolumePercentageTimeSeries))
                 {
-                    TimeSeriesTimeValues<TableField> reference = resultConversionService.GetLinksVolumePercentageTimeSeriesTimeValues(links, model.VolumePercentageTimeSeries, results);
-                    if (reference != null)
+                    TimeSeriesTimeValues<TableField> timeValues = resultConversionService.GetLinksVolumePercentageTimeSeriesTimeValues(links, model.VolumePercentageTimeSeries, results);
+                    if (timeValues != null)
                     {
-                        result.KeyValueTimeSeriesTimeValues.Add(reference);
+                        result.KeyValueTimeSeriesTimeValues.Add(timeValues);
                     }
                 }
             }
@@ -402,10 +402,10 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
             // a configured series.
             if (options.ModelResultOption.SaveSpeedResults && IsModelSerieToAddToResult(model.SpeedTimeSeries))
             {
-                TimeSeriesTimeValues<TableField> reference = resultConversionService.GetLinksTimeSeriesTimeValues(model.ModelStructure.GetAllLinks().ToArray(), model.SpeedTimeSeries, results, HydraulicModelResultType.Speed);
-                if (reference != null)
+                TimeSeriesTimeValues<TableField> timeValues = resultConversionService.GetLinksTimeSeriesTimeValues(model.ModelStructure.GetAllLinks().ToArray(), model.SpeedTimeSeries, results, HydraulicModelResultType.Speed);
+                if (timeValues != null)
                 {
-                    result.KeyValueTimeSeriesTimeValues.Add(reference);
+                    result.KeyValueTimeSeriesTimeValues.Add(timeValues);
                 }
             }
 
@@ -455,10 +455,10 @@ namespace FendaVia.Influx.Model.Hydraulic.Execution
             // series check.
             if (options.ModelResultOption.SaveFlowResults && IsModelSerieToAddToResult(model.FlowTimeSeries))
             {
-                TimeSeriesTimeValues<TableField> reference = resultConversionService.GetLinksTimeSeriesTimeValues(model.ModelStructure.GetAllLinks().ToArray(), model.FlowTimeSeries, results, HydraulicModelResultType.Flow);
-                if (reference != null)
+                TimeSeriesTimeValues<TableField> timeValues = resultConversionService.GetLinksTimeSeriesTimeValues(model.ModelStructure.GetAllLinks().ToArray(), model.FlowTimeSeries, results, HydraulicModelResultType.Flow);
+                if (timeValues != null)
                 {
-                    result.KeyValueTimeSeriesTimeValues.Add(reference);
+                    result.KeyValueTimeSeriesTimeValues.Add(timeValues);
                 }
             }
 
