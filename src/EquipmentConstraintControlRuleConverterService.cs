@@ -61,9 +61,9 @@ namespace FendaVia.Influx.Model.Hydraulic
             switch (equipmentConstraint.ConstraintType)
             {
                 case ConstraintType.PumpState:
-                    return new PumpStateControlRule(linkId, timeInterval, 1, value).WithPatrimonialEntity(equipmentConstraint.Entity);
+                    return new PumpStateControlRule(linkId, timeInterval, Consts.EquipmentConstraintControlRulePriority, value).WithPatrimonialEntity(equipmentConstraint.Entity);
                 case ConstraintType.PumpFlow:
-                    return new FlowControlRule(linkId, timeInterval, 1, value).WithPatrimonialEntity(equipmentConstraint.Entity);
+                    return new FlowControlRule(linkId, timeInterval, Consts.EquipmentConstraintControlRulePriority, value).WithPatrimonialEntity(equipmentConstraint.Entity);
                 default:
                     throw new NotSupportedException($"Equipment constraint control rule type not supported '{equipmentConstraint.ConstraintType}'");
             }
@@ -90,11 +90,11 @@ namespace FendaVia.Influx.Model.Hydraulic
             switch (equipmentConstraint.ConstraintType)
             {
                 case ConstraintType.PumpState:
-                    return new PumpStateControlRule(modelEntityIdentifier, timeInterval, 1, PumpStoppedValue)
+                    return new PumpStateControlRule(modelEntityIdentifier, timeInterval, Consts.EquipmentConstraintControlRulePriority, PumpStoppedValue)
                         .WithPatrimonialEntity(equipmentConstraint.Entity);
                 case ConstraintType.Flow:
                 case ConstraintType.PumpFlow:
-                    return new FlowControlRule(modelEntityIdentifier, timeInterval, 1, effectiveValue)
+                    return new FlowControlRule(modelEntityIdentifier, timeInterval, Consts.EquipmentConstraintControlRulePriority, effectiveValue)
                         .WithPatrimonialEntity(equipmentConstraint.Entity);
                 case ConstraintType.GateClosed:
                 case ConstraintType.GateOpened:
@@ -107,14 +107,14 @@ namespace FendaVia.Influx.Model.Hydraulic
                     }
 
                     var gateLevelPosition = ConvertGateStateToAbsolutePosition(rectangularGate, equipmentConstraint);
-                    return new GatePositionControlRule(modelEntityIdentifier, timeInterval, 1, gateLevelPosition)
+                    return new GatePositionControlRule(modelEntityIdentifier, timeInterval, Consts.EquipmentConstraintControlRulePriority, gateLevelPosition)
                         .WithPatrimonialEntity(equipmentConstraint.Entity);
                 case ConstraintType.GatePosition:
-                    return new GatePositionControlRule(modelEntityIdentifier, timeInterval, 1, effectiveValue)
+                    return new GatePositionControlRule(modelEntityIdentifier, timeInterval, Consts.EquipmentConstraintControlRulePriority, effectiveValue)
                         .WithPatrimonialEntity(equipmentConstraint.Entity);
                 case ConstraintType.UpstreamLevel:
                 case ConstraintType.DownstreamLevel:
-                    return new WaterLevelControlRule(modelEntityIdentifier, timeInterval, 1, effectiveValue,
+                    return new WaterLevelControlRule(modelEntityIdentifier, timeInterval, Consts.EquipmentConstraintControlRulePriority, effectiveValue,
                             context.GetTargetNodeId(equipmentConstraint.ConstraintType, modelEntityIdentifier))
                         .WithPatrimonialEntity(equipmentConstraint.Entity);
                 default:

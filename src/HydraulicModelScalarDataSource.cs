@@ -5,7 +5,6 @@ namespace FendaVia.Influx.Model.Hydraulic;
 
 using Entities;
 using Influx.TimeSeries;
-using TimeSeries;
 
 /// <summary>
 /// Represents an Influx hydraulic model results time series.

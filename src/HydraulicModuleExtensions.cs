@@ -17,7 +17,7 @@ namespace FendaVia.Influx.Model.Hydraulic
 		{
 			var restrictionPriority = new ListCustomFieldsSetting()
 			{
-				Id = "PrioriteSurMesureTerrain",
+				Id = WorksiteConfigurationConstants.PriorityCustomFieldId,
 				Value = new ListCustomFieldsSettingValue()
 				{
 					Tab = LocalizableString.FromResource(() => HydraulicResourcesUI.WorksiteTab),
@@ -29,17 +29,17 @@ namespace FendaVia.Influx.Model.Hydraulic
 						{
 							// Item identifiers are stored values, so renumbering them changes how
 							// saved worksites map to these options.
-							Id = "1",
+							Id = WorksiteConfigurationConstants.PriorityIds.Skip,
 							Value = LocalizableString.FromResource(() => HydraulicResourcesUI.SkipPriority),
 						},
 						new ListCustomFieldsSettingValueItem()
 						{
-							Id = "2",
+							Id = WorksiteConfigurationConstants.PriorityIds.OverrideObservedAndForecast,
 							Value = LocalizableString.FromResource(() => HydraulicResourcesUI.OverrideObservedAndForecastPriority),
 						},
 						new ListCustomFieldsSettingValueItem()
 						{
-							Id = "4",
+							Id = WorksiteConfigurationConstants.PriorityIds.OverrideForecast,
 							Value = LocalizableString.FromResource(() => HydraulicResourcesUI.OverrideForecastPriority),
 						},
 					},

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 
 using FendaVia.Influx.EquipmentConstraint;
-using FendaVia.Influx.SpecializedRepositories;
 
 
 namespace FendaVia.Influx.Model.Hydraulic
@@ -23,15 +22,15 @@ namespace FendaVia.Influx.Model.Hydraulic
     /// </summary>
     private readonly Dictionary<string, EquipmentConstraintPriority> mappingPriorities = new()
     {
-      { "0", EquipmentConstraintPriority.None },
-      { "1", EquipmentConstraintPriority.OnHasBeenMemorizedVolume },
-      { "2", EquipmentConstraintPriority.OnRemainingFillDuration },
-      { "4", EquipmentConstraintPriority.OnRemainingDelayDuration }
+      { WorksiteConfigurationConstants.PriorityIds.None, EquipmentConstraintPriority.None },
+      { WorksiteConfigurationConstants.PriorityIds.Skip, EquipmentConstraintPriority.OnHasBeenMemorizedVolume },
+      { WorksiteConfigurationConstants.PriorityIds.OverrideObservedAndForecast, EquipmentConstraintPriority.OnRemainingFillDuration },
+      { WorksiteConfigurationConstants.PriorityIds.OverrideForecast, EquipmentConstraintPriority.OnRemainingDelayDuration }
     };
 
     private readonly ILogger logger;
 
-    public PriorityEquipmentConstraintExtender(ILogger<PriorityEquipmentConstraintExtender> logger): base("PrioriteSurMesureTerrain") {
+    public PriorityEquipmentConstraintExtender(ILogger<PriorityEquipmentConstraintExtender> logger): base(WorksiteConfigurationConstants.PriorityCustomFieldId) {
       this.logger = logger;
     }
 
