@@ -376,12 +376,12 @@ public sealed class PersistingTimeSeriesManager(string folder) : ITimeSeriesMana
     public async Task SaveDataSamplesAsync<T>(IReadOnlyCollection<TimeSeriesDataSamples<T>> dataSamples, CancellationToken cancellationToken = default)
     {
         await inner.SaveDataSamplesAsync(dataSamples, cancellationToken);
-        TimeSeriesSampleFile.Save(folder, dataSamples.Select(d => (TimeSeriesBase)d.TimeSeries));
+        TimeSeriesSampleFile.Save(folder, dataSamples.Select(d => d.TimeSeries));
     }
 
     public async Task SaveDataSamplesAsync<T>(IReadOnlyCollection<TimeSeriesForecastDataSamples<T>> dataSamples, CancellationToken cancellationToken = default)
     {
         await inner.SaveDataSamplesAsync(dataSamples, cancellationToken);
-        TimeSeriesSampleFile.Save(folder, dataSamples.Select(d => (TimeSeriesBase)d.TimeSeries));
+        TimeSeriesSampleFile.Save(folder, dataSamples.Select(d => d.TimeSeries));
     }
 }

@@ -3,7 +3,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Hydraulic.Tests;
 
-/// <summary>J9 and J10: the host's <c>export</c> and <c>configurator</c> verbs.</summary>
+/// <summary>The host's <c>export</c> and <c>configurator</c> verbs.</summary>
 public class ExportAndConfiguratorTests
 {
     private const string Model = "00000000-0000-0000-0000-000000000010";

@@ -4,7 +4,7 @@ using static System.FormattableString;
 
 namespace Hydraulic.Tests;
 
-/// <summary>J4: the longitudinal profile of a branch, served by the host.</summary>
+/// <summary>The longitudinal profile of a branch, served by the host.</summary>
 public class LongitudinalProfileTests
 {
     private const string Branch = "00000000-0000-0000-0000-000000000020";

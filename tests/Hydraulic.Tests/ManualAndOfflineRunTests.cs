@@ -3,7 +3,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Hydraulic.Tests;
 
-/// <summary>J7 and J8: the host's <c>run</c> and <c>offline</c> verbs, and the rules they rest on.</summary>
+/// <summary>The host's <c>run</c> and <c>offline</c> verbs, and the rules they rest on.</summary>
 public class ManualAndOfflineRunTests
 {
     private static readonly DateTime Day = new(2024, 3, 1, 0, 0, 0, DateTimeKind.Utc);

@@ -15,7 +15,7 @@ using RunConfiguration = FendaVia.Influx.Model.Hydraulic.RunConfiguration;
 
 namespace Hydraulic.Tests;
 
-/// <summary>J6: scheduled runs through the host's scheduler and the engine stand-in, and the rules they rest on.</summary>
+/// <summary>Scheduled runs through the host's scheduler and the engine stand-in, and the rules they rest on.</summary>
 public class ScheduledRunTests
 {
     private static readonly DateTime T0 = new(2026, 3, 1, 12, 0, 0, DateTimeKind.Utc);
@@ -267,10 +267,10 @@ public class ScheduledRunTests
         var zone = new ModellingCatchmentCollection { Id = Guid.NewGuid(), Name = "Zone", SavedAsTableTimeseries = true };
         FendaVia.Influx.RainArea a = new() { Id = Guid.NewGuid(), Name = "Area A", Parent = zone }, b = new() { Id = Guid.NewGuid(), Name = "Area B", Parent = zone };
         var rain = new KeyValueTableTimeSeries { Id = Guid.NewGuid(), Name = "Zone rain" };
-        var row = new TableField();
-        row.AddRow(a.Id.ToString(), 1);
-        row.AddRow(b.Id.ToString(), 2);
-        rain.AddObservedSample(T0, row);
+        var table = new TableField();
+        table.AddRow(a.Id.ToString(), 1);
+        table.AddRow(b.Id.ToString(), 2);
+        rain.AddObservedSample(T0, table);
         zone.AttachedEntities["Raw Rain"] = rain;
         var converter = new HydraulicModelRainBoundariesConditionsConverter(new FendaVia.Em2s.Execution.EntityStore(new EntityBase[] { zone, a, b, rain }));
         RainBoundaryConfiguration Configuration(string area, string catchment) => new()

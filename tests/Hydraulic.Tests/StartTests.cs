@@ -2,7 +2,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Hydraulic.Tests;
 
-/// <summary>J1 and J2: the host loads the module, validates and publishes a configuration.</summary>
+/// <summary>The host loads the module, validates and publishes a configuration.</summary>
 public class StartTests
 {
     [Fact]

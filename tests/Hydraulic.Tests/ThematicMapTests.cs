@@ -56,7 +56,7 @@ public sealed class ThematicMapHost : IAsyncLifetime
     public async Task DisposeAsync() => await Host.DisposeAsync();
 }
 
-/// <summary>J3 (model geometry) and J5 (thematic map features, links and data) through the served app.</summary>
+/// <summary>Model geometry and thematic map features, links and data through the served app.</summary>
 public class ThematicMapTests(ThematicMapHost fixture) : IClassFixture<ThematicMapHost>
 {
     private static readonly DateTime T0 = new(2024, 5, 1, 0, 0, 0, DateTimeKind.Utc);

@@ -265,8 +265,8 @@ public class ScalarTimeSeriesReference : EntityReference<ScalarTimeSeries>
     {
     }
 
-    public ScalarTimeSeriesReference(bool flag)
-        : base(flag)
+    public ScalarTimeSeriesReference(bool isOwned)
+        : base(isOwned)
     {
     }
 }
